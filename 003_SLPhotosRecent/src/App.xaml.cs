@@ -34,11 +34,11 @@ namespace SLPhotos.Recent {
 			if (e.InitParams.ContainsKey ("eff")) {
 				var eff = e.InitParams ["eff"].ToLower ();
 				if (eff == "flip") {
-					rootVisual.TransitionEffect = TransitionImageEffect.RoundFlip;
+					rootVisual.TransitionEffect = TransitionImageEffect.Flip;
 				} else if (eff == "fade") {
 					rootVisual.TransitionEffect = TransitionImageEffect.Fade;
 				} else {
-					rootVisual.TransitionEffect = TransitionImageEffect.Vender;
+					rootVisual.TransitionEffect = TransitionImageEffect.None;
 				}
 			}
 

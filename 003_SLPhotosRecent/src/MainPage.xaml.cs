@@ -63,7 +63,7 @@ namespace SLPhotos.Recent {
 
 		FlickrUtility _flickrUtil = new FlickrUtility ();
 		List<FlickrPhoto> _photos = new List<FlickrPhoto> ();
-		private TransitionImageEffect _eff = TransitionImageEffect.RoundFlip;
+		private TransitionImageEffect _eff = TransitionImageEffect.Flip;
 		private string _photoRootName = "";
 		private string _goURL = "";
 

@@ -1,3 +1,6 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
 using System.Web;
 using System.Web.Services;
 using System.Web.Services.Protocols;
@@ -15,13 +18,17 @@ namespace SLPhotos.Web.Services
     public class WSUtil : System.Web.Services.WebService
     {
         /// <summary>
-        /// Exposed over SOAP and HTTP by the ASMX handler; the input string is never read.
+        /// Exposed over SOAP and HTTP by the ASMX handler; answers the lowercase hex MD5 of the input's UTF-8 bytes.
         /// </summary>
         [WebMethod]
         public string GetMD5Sum(string str)
         {
-            // Every call, including with a null or empty input, gets an empty string back.
-            return "";
+            // A null input is hashed as the empty string.
+            using (MD5 md5 = MD5.Create())
+            {
+                byte[] hash = md5.ComputeHash(Encoding.UTF8.GetBytes(str ?? ""));
+                return BitConverter.ToString(hash).Replace("-", "").ToLowerInvariant();
+            }
         }
     }
 }
