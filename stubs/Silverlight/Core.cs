@@ -8,6 +8,7 @@ using System.Threading;
 using System.Windows.Threading;
 
 [assembly: InternalsVisibleTo("SmoothStreaming")]
+[assembly: InternalsVisibleTo("Browser")]
 namespace System.Windows
 {
     public delegate void PropertyChangedCallback(DependencyObject d, DependencyPropertyChangedEventArgs e);
