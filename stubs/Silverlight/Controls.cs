@@ -59,6 +59,7 @@ namespace System.Windows.Controls
 
     public class ContentPresenter : ContentControl { }
 
+    [ContentProperty("Content")]
     public class UserControl : Control
     {
         UIElement _content;
@@ -146,7 +147,14 @@ namespace System.Windows.Controls
     [ContentProperty("Text")]
     public class TextBlock : FrameworkElement
     {
-        public string Text { get; set; } = "";
+        string _text = "";
+        /// <summary>The text set, or that of the Inlines (a LineBreak reads as a new line) when some were added.</summary>
+        public string Text
+        {
+            get { return Inlines.Count == 0 ? _text : string.Concat(Inlines.Select(i => i is Documents.Run r ? r.Text : "\n")); }
+            set { Inlines.Clear(); _text = value ?? ""; }
+        }
+        public List<Documents.Inline> Inlines { get; } = new List<Documents.Inline>();
         public Brush Foreground { get; set; }
         public double FontSize { get; set; } = 11;
         public FontWeight FontWeight { get; set; }
@@ -280,6 +288,13 @@ namespace System.Windows.Controls
         internal override IEnumerable<UIElement> LogicalChildren { get { return _containers; } }
     }
 
+    /// <summary>Checking one, by a click or in code, unchecks the other radio buttons of its panel; a click always checks.</summary>
+    public class RadioButton : ToggleButton
+    {
+        internal override void OnChecked() { if (VisualParent is Panel p) foreach (var r in p.Children.OfType<RadioButton>()) if (r != this) r.IsChecked = false; }
+        internal override void OnClick() { IsChecked = false; base.OnClick(); }
+    }
+
     public class ComboBoxItem : ListBoxItem { }
     public class ListBoxItem : ContentControl { public bool IsSelected { get; set; } }
 
@@ -315,6 +330,7 @@ namespace System.Windows.Controls
     {
         public static void ScrollToTop(this ScrollViewer viewer) { viewer.ScrollToVerticalOffset(0); }
         public static void ScrollIntoView(this ScrollViewer viewer, FrameworkElement element) { }
+        public static void ScrollIntoView(this ScrollViewer viewer, FrameworkElement element, double horizontalMargin, double verticalMargin, Duration duration) { }
     }
 
     /// <summary>The SDK's DatePicker.</summary>
@@ -385,7 +401,9 @@ namespace System.Windows.Controls.Primitives
 
     public class ToggleButton : ButtonBase
     {
-        public bool? IsChecked { get; set; } = false;
+        bool? _checked = false;
+        public bool? IsChecked { get { return _checked; } set { _checked = value; if (value == true) OnChecked(); } }
+        internal virtual void OnChecked() { }
         public bool IsThreeState { get; set; }
         internal override void OnClick() { IsChecked = !(IsChecked ?? false); base.OnClick(); }
     }
@@ -431,6 +449,13 @@ namespace System.Windows.Controls.Primitives
             get { return _index >= 0 && _index < Items.Count ? Items[_index] : null; }
             set { SelectedIndex = Items.IndexOf(value); }
         }
-        internal override void OnItemsChanged() { if (_index >= Items.Count) _index = -1; }
+        /// <summary>An index set before the items come (as XAML does) waits for them; emptying the list clears it.</summary>
+        internal override void OnItemsChanged() { if (Items.Count == 0) _index = -1; }
     }
+}
+
+namespace System.Windows.Documents
+{
+    public sealed class Run : Inline { public string Text { get; set; } }
+    public sealed class LineBreak : Inline { }
 }

@@ -53,7 +53,7 @@ namespace System.Windows
     public class DependencyObject
     {
         readonly Dictionary<DependencyProperty, object> _values = new Dictionary<DependencyProperty, object>();
-        internal event Action<DependencyProperty> ValueChanged;
+        internal event Action<DependencyProperty> PropertyValueChanged;
 
         public Dispatcher Dispatcher { get { return Deployment.Current.Dispatcher; } }
         public bool CheckAccess() { return Dispatcher.CheckAccess(); }
@@ -71,7 +71,7 @@ namespace System.Windows
             if (Equals(old, value)) return;
             if (dp.Metadata != null && dp.Metadata.Callback != null)
                 dp.Metadata.Callback(this, new DependencyPropertyChangedEventArgs { Property = dp, OldValue = old, NewValue = value });
-            if (ValueChanged != null) ValueChanged(dp);
+            if (PropertyValueChanged != null) PropertyValueChanged(dp);
         }
 
         public void ClearValue(DependencyProperty dp) { _values.Remove(dp); }

@@ -290,7 +290,7 @@ namespace System.Windows.Data
             update();
             var src = Source as DependencyObject;
             if (src != null && Mode != BindingMode.OneTime)
-                src.ValueChanged += p => { if (p.Name == Path.Path) update(); };
+                src.PropertyValueChanged += p => { if (p.Name == Path.Path) update(); };
             return new BindingExpression();
         }
     }

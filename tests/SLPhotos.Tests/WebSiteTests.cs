@@ -22,7 +22,7 @@ namespace SLPhotos.Tests
         public WebSiteHost()
         {
             string dir = AppContext.BaseDirectory;
-            while (!File.Exists(Path.Combine(dir, "SLPhotos.sln"))) dir = Path.GetDirectoryName(dir);
+            while (!File.Exists(Path.Combine(dir, "SLPhotos.slnx"))) dir = Path.GetDirectoryName(dir);
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
             int port = ((IPEndPoint)l.LocalEndpoint).Port;
