@@ -44,7 +44,7 @@ namespace Browser
             Plugin.Report("opened " + asm.GetName().Name + " at " + address);
         }
 
-        public void Close() { Plugin.Navigating -= Navigating; }
+        public void Close() { Plugin.Navigating -= Navigating; Deployment.Current.Dispatcher.Shutdown(); }
 
         static T Ui<T>(Func<T> f) { return Deployment.Current.Dispatcher.Invoke(f); }
 

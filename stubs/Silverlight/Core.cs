@@ -175,9 +175,17 @@ namespace System.Windows.Threading
 
         public bool CheckAccess() { return Thread.CurrentThread == _thread; }
 
-        public void BeginInvoke(Action a) { _queue.Add(a); }
+        public void BeginInvoke(Action a)
+        {
+            try { _queue.Add(a); } catch (InvalidOperationException) { }
+        }
 
-        public void BeginInvoke(Delegate d, params object[] args) { _queue.Add(() => d.DynamicInvoke(args)); }
+        public void BeginInvoke(Delegate d, params object[] args) { BeginInvoke(() => d.DynamicInvoke(args)); }
+
+        /// <summary>Ends the UI thread when the host closes the app; later work is dropped.</summary>
+        internal void Shutdown() { _queue.CompleteAdding(); }
+
+        internal bool HasShutDown { get { return _queue.IsAddingCompleted; } }
 
         /// <summary>Runs the function on the UI thread and waits for its result (used by the host).</summary>
         internal T Invoke<T>(Func<T> f)
@@ -218,10 +226,11 @@ namespace System.Windows.Threading
             int gen = ++_generation;
             var d = Deployment.Current.Dispatcher;
             long ms = Math.Max(1, (long)Interval.TotalMilliseconds);
-            _timer = new Timer(_ => d.BeginInvoke(() =>
+            _timer = new Timer(_ =>
             {
-                if (IsEnabled && gen == _generation && Tick != null) Tick(this, EventArgs.Empty);
-            }), null, ms, ms);
+                if (d.HasShutDown) { Stop(); return; }
+                d.BeginInvoke(() => { if (IsEnabled && gen == _generation && Tick != null) Tick(this, EventArgs.Empty); });
+            }, null, ms, ms);
         }
 
         public void Stop()
