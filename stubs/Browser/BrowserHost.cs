@@ -22,10 +22,12 @@ namespace Browser
         /// <param name="app">the app assembly, SLPhotos or SLPhotos.Recent</param>
         /// <param name="address">the host page's address, with the #fragment to open at</param>
         /// <param name="initParams">the plug-in's initParams, as "uid=...,mode=..."</param>
-        public BrowserHost(string app, string address, string initParams = "")
+        /// <param name="cookies">the page's cookies at the start, as "name=value; name=value"</param>
+        public BrowserHost(string app, string address, string initParams = "", string cookies = "")
         {
             _app = app;
             _initParams = initParams;
+            _cookies = cookies;
             Open(address);
         }
 
@@ -36,6 +38,9 @@ namespace Browser
             _session = Activator.CreateInstance(_context.LoadFromAssemblyPath(Path.Combine(Dir, "Browser.dll")).GetType("Browser.Session"));
             _session.Open(Path.Combine(Dir, _app + ".dll"), address, _initParams, _cookies);
         }
+
+        /// <summary>The page's cookies now, as "name=value; name=value".</summary>
+        public string Cookies { get { return _session.Cookies; } }
 
         /// <summary>Runs one typed command and answers what it printed, reopening the app when the page came back to it.</summary>
         public string Run(string command)

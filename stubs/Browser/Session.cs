@@ -71,6 +71,7 @@ namespace Browser
         {
             var words = command.Split(new[] { ' ' }, 3);
             string verb = words[0], name = words.Length > 1 ? words[1] : null, rest = words.Length > 2 ? words[2] : "";
+            if (verb is "click" or "down" or "up" or "enter" or "leave" or "move" && rest != "") { name += " " + rest; rest = ""; }
             var output = new StringBuilder();
             if (verb == "wait") Thread.Sleep(int.Parse(name ?? "1000"));
             else if (verb == "show") output.Append(Ui(Show));

@@ -19,10 +19,10 @@ namespace SLPhotos.Tests
             WebRequest.DefaultWebProxy = proxy;
         }
 
-        // SLPhotos opened at a #fragment of its page.
-        public BrowserHost App(string fragment)
+        // SLPhotos opened at a #fragment of its page, with the page's cookies if given.
+        public BrowserHost App(string fragment, string cookies = "")
         {
-            return new BrowserHost("SLPhotos", "http://www.photo-viewer.example/#" + fragment);
+            return new BrowserHost("SLPhotos", "http://www.photo-viewer.example/#" + fragment, "", cookies);
         }
 
         // The widget opened with its initParams.
