@@ -181,9 +181,12 @@ namespace Browser
                 case TextBox t: return "[" + t.Text + "]";
                 case Image i: return (i.Source as BitmapImage)?.UriSource?.OriginalString;
                 case HyperlinkButton h: return Text(h.Content) + (h.NavigateUri != null ? " -> " + h.NavigateUri.OriginalString : "");
+                case ListBox l when l.Items.Count > 0: return (l.SelectedItem == null ? "(none)" : Text(l.SelectedItem)) + ", first shown "
+                    + l.LogicalChildren.ElementAt(Math.Min(l.FirstVisible, l.Items.Count - 1)).SelfAndDescendants().OfType<TextBlock>().Select(t => t.Text).FirstOrDefault();
                 case Selector s: return s.SelectedItem == null ? "(none)" : Text(s.SelectedItem);
                 case RangeBase r: return r.Value.ToString(CultureInfo.InvariantCulture);
                 case DatePicker d: return d.SelectedDate?.ToString("yyyy-MM-dd") ?? "(no date)";
+                case ScrollViewer v: return "offset " + v.VerticalOffset.ToString(CultureInfo.InvariantCulture) + " of " + v.ScrollableHeight.ToString(CultureInfo.InvariantCulture);
                 case ContentControl c: return Text(c.Content) is string label && label.Length > 0 ? "[" + label + "]" : null;
                 default: return null;
             }

@@ -318,8 +318,13 @@ namespace System.Windows.Controls
         public ScrollBarVisibility VerticalScrollBarVisibility { get; set; }
         public double HorizontalOffset { get; private set; }
         public double VerticalOffset { get; private set; }
-        /// <summary>No layout runs here: the scrollable extent is what the host sets for the area.</summary>
-        public double ScrollableHeight { get; set; }
+        /// <summary>No layout runs here: the items shown in the content's panels stand one under another, each as tall as the
+        /// tallest height set in it, and what of them passes the viewer's own height can be scrolled.</summary>
+        public double ScrollableHeight { get { return Math.Max(0, Items(Content as UIElement).Sum(i => i.SelfAndDescendants().OfType<FrameworkElement>().Max(e => e.ActualHeight)) - ActualHeight); } }
+        static IEnumerable<UIElement> Items(UIElement e)
+        {
+            return e == null || e.Visibility != Visibility.Visible ? Enumerable.Empty<UIElement>() : e is Panel p ? p.Children.SelectMany(Items) : new[] { e };
+        }
         public double ScrollableWidth { get; set; }
         public void ScrollToVerticalOffset(double offset) { VerticalOffset = Math.Max(0, Math.Min(offset, ScrollableHeight)); }
         public void ScrollToHorizontalOffset(double offset) { HorizontalOffset = Math.Max(0, Math.Min(offset, ScrollableWidth)); }

@@ -1082,6 +1082,7 @@ namespace SLPhotos.Views
             if (!String.IsNullOrEmpty(_theSet.Description))
             {
                 this.setInfo.SetDesc = _theSet.Description;
+                this.setInfo.Visibility = Visibility.Visible;
                 // The set info box sits to the right of the user name, so its left margin grows by
                 // the name's rendered width.
                 this.setInfo.Margin = new Thickness(230 + this.txtUserName.ActualWidth, 30, 0, 0);

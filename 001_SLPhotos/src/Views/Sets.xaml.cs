@@ -31,6 +31,7 @@ namespace SLPhotos.Views
         public Sets()
         {
             InitializeComponent();
+            InitPhotosBGWorker();
             this.Loaded += new RoutedEventHandler(MainPage_Loaded);
             this.SizeChanged += new SizeChangedEventHandler(MainPage_SizeChanged);
             this.NavigationCacheMode = System.Windows.Navigation.NavigationCacheMode.Enabled;
@@ -50,10 +51,6 @@ namespace SLPhotos.Views
             if (_cachedUID != _flickrUID)
             {
                 AlbumLoadingIndicator(false);
-                // Handlers are attached each time the uid changes, so after the second distinct
-                // member DoWork and RunWorkerCompleted run once per attachment, adding each cover
-                // again.
-                InitPhotosBGWorker();
                 _cachedUID = _flickrUID;
                 if (!string.IsNullOrEmpty(_flickrUID))
                 {
