@@ -71,6 +71,7 @@ namespace Browser
         {
             var words = command.Split(new[] { ' ' }, 3);
             string verb = words[0], name = words.Length > 1 ? words[1] : null, rest = words.Length > 2 ? words[2] : "";
+            if (verb is "click" or "down" or "up" or "enter" or "leave" or "move" && rest != "") { name += " " + rest; rest = ""; }
             var output = new StringBuilder();
             if (verb == "wait") Thread.Sleep(int.Parse(name ?? "1000"));
             else if (verb == "show") output.Append(Ui(Show));
@@ -132,11 +133,12 @@ namespace Browser
 
         static IEnumerable<Frame> Frames() { return Roots().SelectMany(r => r.SelfAndDescendants()).OfType<Frame>(); }
 
-        /// <summary>The shown element with that name, or else the shown button whose content is that text.</summary>
+        /// <summary>The shown element with that name, or else the shown button whose content is that text, or else the shown text.</summary>
         static FrameworkElement Find(string name)
         {
             var shown = Roots().SelectMany(Visible).OfType<FrameworkElement>().ToList();
-            var e = shown.FirstOrDefault(x => x.Name == name) ?? shown.OfType<ContentControl>().FirstOrDefault(x => Text(x.Content) == name);
+            var e = shown.FirstOrDefault(x => x.Name == name) ?? (FrameworkElement)shown.OfType<ContentControl>().FirstOrDefault(x => Text(x.Content) == name)
+                ?? shown.OfType<TextBlock>().FirstOrDefault(x => x.Text == name);
             if (e == null) throw new ArgumentException("nothing shown is called " + name);
             return e;
         }

@@ -342,6 +342,7 @@ namespace System.Windows.Controls
             get { return _date; }
             set
             {
+                if (value > DisplayDateEnd || value < DisplayDateStart) throw new ArgumentOutOfRangeException("value", "SelectedDate value is not valid.");
                 var old = _date; _date = value;
                 if (old != value && SelectedDateChanged != null)
                     SelectedDateChanged(this, new SelectionChangedEventArgs(new List<object> { old }, new List<object> { value }));

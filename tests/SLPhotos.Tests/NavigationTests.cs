@@ -1,0 +1,86 @@
+using System.Text.RegularExpressions;
+using Xunit;
+using static SLPhotos.Tests.HomeTests;
+
+namespace SLPhotos.Tests
+{
+    [Collection("App")]
+    public class NavigationTests
+    {
+        readonly AppFixture f;
+        public NavigationTests(AppFixture f) { this.f = f; }
+
+        [Fact]
+        public void SearchPanelFindsMembersAndPhotosOnEachPage()
+        {
+            using (var b = f.App("/home"))
+            {
+                See(b, "(1 of 5)");
+                b.Run("click Search");
+                See(b, "txtSearchTerm");
+                b.Run("click Search");
+                b.WaitFor(v => !v.Contains("txtSearchTerm"));
+                b.Run("click Search");
+                b.Run("select searchType Users");
+                var seen = "";
+                foreach (var name in new[] { "", "nobody", "Birdwatch" })
+                    seen += b.Run("type txtSearchTerm " + name) + b.Run("key txtSearchTerm Enter");
+                b.WaitFor(v => (seen += v).Contains("txtSetCount: 1 set"));
+                Assert.Contains("#/photos/10003@N01/sets\n", seen);
+                Assert.Single(Regex.Matches(seen, "message box: (.*)"), m => m.Groups[1].Value == "User not found");
+                b.Run("click btnSearch");
+                b.Run("type txtSearchTerm heron");
+                b.Run("key txtSearchTerm Enter");
+                Assert.Contains("#/search/heron\n", See(b, "txtAlbumName: Search: heron ("));
+                b.Run("click btnSearch");
+                b.Run("select searchType Users");
+                b.Run("type txtSearchTerm streetfan");
+                b.Run("key txtSearchTerm Enter");
+                Assert.Contains("#/photos/10001@N01/sets\n", See(b, "txtSetCount: 65 sets"));
+            }
+        }
+
+        [Theory]
+        [InlineData("/home", "txtPhotoTitle: Morning mist by", "(1 of 5)")]
+        [InlineData("/photos/streetfan/sets", "txtUserName: streetfan", "txtSetCount: 65 sets")]
+        [InlineData("/photos/streetfan/sets/73002", "txtUserName: streetfan", "txtAlbumName: Street album 2 (")]
+        [InlineData("/photos/10001@N01", "txtUserName: streetfan", "txtAlbumName: Photostream (130)")]
+        [InlineData("/photos/10003@N01/interest", "txtUserName: birdwatch", "txtAlbumName: Interesting (")]
+        [InlineData("/photos/lakeside/favorites", "txtUserName: lakeside", "txtAlbumName: Favorites (")]
+        [InlineData("/search/heron", "#/search/heron", "txtAlbumName: Search: heron (")]
+        public void EachRouteReachesItsPageWithItsValues(string fragment, string who, string what)
+        {
+            using (var b = f.App(fragment))
+                Assert.Contains("address: http://www.photo-viewer.example/#" + fragment + "\n", See(b, who, what));
+        }
+
+        [Fact]
+        public void AnUnknownRouteGoesHomeAndTheLastPageIsKeptInACookie()
+        {
+            using (var b = f.App("/no/such/page"))
+            {
+                Assert.Contains("#/home\n", See(b, "(1 of 5)"));
+                Assert.Contains("Cookie_LastUri=/home", b.Cookies);
+                b.Run("go /search/heron");
+                See(b, "Search: heron (");
+                Assert.Contains("Cookie_LastUri=/search/heron", b.Cookies);
+                b.Run("go /nowhere");
+                See(b, "#/home\n");
+                Assert.Contains("Cookie_LastUri=/home", b.Cookies);
+            }
+        }
+
+        [Fact]
+        public void TheLastPageCookieSkipsTheSignInPage()
+        {
+            using (var b = f.App("/photos/nightowl"))
+            {
+                See(b, "Photostream (");
+                var seen = b.Run("go /auth?frob=123-unknown");
+                var view = b.WaitFor(v => (seen += v).Contains("message box: Authentication Error") && v.Contains("Photostream ("));
+                Assert.Contains("#/photos/nightowl\n", view);
+                Assert.Contains("Cookie_LastUri=/photos/nightowl", b.Cookies);
+            }
+        }
+    }
+}
