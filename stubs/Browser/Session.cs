@@ -133,11 +133,12 @@ namespace Browser
 
         static IEnumerable<Frame> Frames() { return Roots().SelectMany(r => r.SelfAndDescendants()).OfType<Frame>(); }
 
-        /// <summary>The shown element with that name, or else the shown button whose content is that text.</summary>
+        /// <summary>The shown element with that name, or else the shown button whose content is that text, or else the shown text.</summary>
         static FrameworkElement Find(string name)
         {
             var shown = Roots().SelectMany(Visible).OfType<FrameworkElement>().ToList();
-            var e = shown.FirstOrDefault(x => x.Name == name) ?? shown.OfType<ContentControl>().FirstOrDefault(x => Text(x.Content) == name);
+            var e = shown.FirstOrDefault(x => x.Name == name) ?? (FrameworkElement)shown.OfType<ContentControl>().FirstOrDefault(x => Text(x.Content) == name)
+                ?? shown.OfType<TextBlock>().FirstOrDefault(x => x.Text == name);
             if (e == null) throw new ArgumentException("nothing shown is called " + name);
             return e;
         }
