@@ -55,9 +55,6 @@ namespace Browser
             return output;
         }
 
-        /// <summary>The cookies the window keeps for the app's page, as "name=value; ...".</summary>
-        public string Cookies { get { return _session.Cookies; } }
-
         /// <summary>Shows the page until the condition holds on what it shows, or the time is up; answers the last view.</summary>
         public string WaitFor(Func<string, bool> condition, int seconds = 20)
         {
