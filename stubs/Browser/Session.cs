@@ -113,6 +113,7 @@ namespace Browser
                     list.SelectedIndex = int.TryParse(arg, out index) ? index
                         : list.Items.Cast<object>().ToList().FindIndex(i => Text(i) == arg);
                     return;
+                case "slide": ((RangeBase)e).Value = double.Parse(arg, CultureInfo.InvariantCulture); return;
                 case "date": ((DatePicker)e).SelectedDate = DateTime.ParseExact(arg, "yyyy-MM-dd", CultureInfo.InvariantCulture); return;
                 default: throw new ArgumentException("unknown command " + verb);
             }
@@ -132,10 +133,12 @@ namespace Browser
 
         static IEnumerable<Frame> Frames() { return Roots().SelectMany(r => r.SelfAndDescendants()).OfType<Frame>(); }
 
-        /// <summary>The shown element with that name, or else the shown button whose content is that text.</summary>
+        /// <summary>The shown element with that name, or else the shown button whose content is that text; "outer/name" looks inside the shown element outer.</summary>
         static FrameworkElement Find(string name)
         {
-            var shown = Roots().SelectMany(Visible).OfType<FrameworkElement>().ToList();
+            int slash = name.LastIndexOf('/');
+            var shown = (slash < 0 ? Roots() : new UIElement[] { Find(name.Substring(0, slash)) }).SelectMany(Visible).OfType<FrameworkElement>().ToList();
+            name = name.Substring(slash + 1);
             var e = shown.FirstOrDefault(x => x.Name == name) ?? shown.OfType<ContentControl>().FirstOrDefault(x => Text(x.Content) == name);
             if (e == null) throw new ArgumentException("nothing shown is called " + name);
             return e;

@@ -1,4 +1,4 @@
-// Stand-in for the Silverlight runtime: storyboards set each animation's final value at once, then post Completed.
+// Stand-in for the Silverlight runtime: storyboards set each animation's final value on the UI thread's next turn (Silverlight's next tick), then raise Completed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -115,10 +115,10 @@ namespace System.Windows.Media.Animation
         public void Begin()
         {
             int run = ++_run;
-            Apply(this, null, null);
             Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
                 if (run != _run) return;
+                Apply(this, null, null);
                 foreach (var c in Children) c.RaiseCompleted();
                 RaiseCompleted();
             });

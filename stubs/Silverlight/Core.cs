@@ -215,7 +215,9 @@ namespace System.Windows.Threading
     {
         Timer _timer;
         int _generation;
-        public TimeSpan Interval { get; set; }
+        TimeSpan _interval;
+        /// <summary>A new interval takes effect at once: a running timer starts over with it.</summary>
+        public TimeSpan Interval { get { return _interval; } set { _interval = value; if (IsEnabled) Start(); } }
         public bool IsEnabled { get; private set; }
         public event EventHandler Tick;
 

@@ -1131,36 +1131,36 @@ namespace SLPhotos.Views
             {
                 case PhotoLoadMode.PersonSet:
                     thePhoto.FlickrPhotoList = _theSet.PhotoList;
-                    // The "0,0" format groups thousands, so 1234 is shown as "1,234".
-                    txtAlbumName.Text = _theSet.Title.Trim() + " (" + _theSet.Photos.ToString("0,0") + ")";
+                    // The "#,0" format groups thousands, so 1234 is shown as "1,234".
+                    txtAlbumName.Text = _theSet.Title.Trim() + " (" + _theSet.Photos.ToString("#,0") + ")";
                     imgMode.Source = new BitmapImage(new Uri("/SLPhotos;Component/Images/icoAlbum.png", UriKind.Relative));
                     totalPhotos = _theSet.Photos;
                     pager.TotalPages = _theSet.Pages;
                     break;
                 case PhotoLoadMode.PersonRecent:
                     thePhoto.FlickrPhotoList = _fperson.PhotoList;
-                    txtAlbumName.Text = "Photostream (" + _fperson.Photos.ToString("0,0") + ")";
+                    txtAlbumName.Text = "Photostream (" + _fperson.Photos.ToString("#,0") + ")";
                     imgMode.Source = new BitmapImage(new Uri("/SLPhotos;Component/Images/icoPhotos.png", UriKind.Relative));
                     totalPhotos = _fperson.Photos;
                     pager.TotalPages = _fperson.Pages;
                     break;
                 case PhotoLoadMode.PersonInterest:
                     thePhoto.FlickrPhotoList = _fperson.PhotoList;
-                    txtAlbumName.Text = "Interesting (" + _fperson.Photos.ToString("0,0") + ")";
+                    txtAlbumName.Text = "Interesting (" + _fperson.Photos.ToString("#,0") + ")";
                     imgMode.Source = new BitmapImage(new Uri("/SLPhotos;Component/Images/icoPhotoInt.png", UriKind.Relative));
                     totalPhotos = _fperson.Photos;
                     pager.TotalPages = _fperson.Pages;
                     break;
                 case PhotoLoadMode.PersonFav:
                     thePhoto.FlickrPhotoList = _fperson.PhotoList;
-                    txtAlbumName.Text = "Favorites (" + _fperson.Photos.ToString("0,0") + ")";
+                    txtAlbumName.Text = "Favorites (" + _fperson.Photos.ToString("#,0") + ")";
                     imgMode.Source = new BitmapImage(new Uri("/SLPhotos;Component/Images/icoPhotoFav.png", UriKind.Relative));
                     totalPhotos = _fperson.Photos;
                     pager.TotalPages = _fperson.Pages;
                     break;
                 case PhotoLoadMode.PhotoAll:
                     thePhoto.FlickrPhotoList = _flickrUtil.PhotoList;
-                    txtAlbumName.Text = "Search: " + _queryTerm + " (" + _flickrUtil.Photos.ToString("0,0") + ")";
+                    txtAlbumName.Text = "Search: " + _queryTerm + " (" + _flickrUtil.Photos.ToString("#,0") + ")";
                     imgMode.Source = new BitmapImage(new Uri("/SLPhotos;Component/Images/icoSearch.png", UriKind.Relative));
                     totalPhotos = _flickrUtil.Photos;
                     pager.TotalPages = _flickrUtil.Pages;
