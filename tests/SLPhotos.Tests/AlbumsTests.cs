@@ -35,7 +35,7 @@ namespace SLPhotos.Tests
                 b.Run("click Reload");
                 Assert.Contains("Street album 65", b.WaitFor(v => Count(v, "imgCover:") == 5 && v.Contains("btnReload")));
                 b.Run("click imgCover");
-                Assert.Contains("txtAlbumName: Street album 61 (02)", b.WaitFor(v => v.Contains("Street album 61 (")));
+                Assert.Contains("txtAlbumName: Street album 61 (2)", b.WaitFor(v => v.Contains("Street album 61 (")));
                 Assert.Contains(Page + "/photos/10001@N01/sets/73061\n", b.Run("show"));
             }
         }
@@ -76,8 +76,8 @@ namespace SLPhotos.Tests
                 b.WaitFor(v => v.Contains("txtSetCount: 1 set"));
                 b.Run("enter person");
                 Assert.Contains("txtLocation: Norfolk, England", b.Run("show"));
-                foreach (var (link, path, shown) in new[] { ("Photostream", "", "Photostream (03)"), ("Interesting", "/interest", "Interesting (03)"),
-                    ("Favorites", "/favorites", "Favorites (01)"), ("Albums", "/sets", "txtSetCount: 1 set") })
+                foreach (var (link, path, shown) in new[] { ("Photostream", "", "Photostream (3)"), ("Interesting", "/interest", "Interesting (3)"),
+                    ("Favorites", "/favorites", "Favorites (1)"), ("Albums", "/sets", "txtSetCount: 1 set") })
                 {
                     b.Run("enter person");
                     b.Run("click " + link);
@@ -103,8 +103,8 @@ namespace SLPhotos.Tests
         }
 
         [Theory]
-        [InlineData("10003@N01/sets/72201", "Birds (03)", "Garden and marsh birds, one on video.")]
-        [InlineData("10002@N01/sets/72102", "Harbour (01)", null)]
+        [InlineData("10003@N01/sets/72201", "Birds (3)", "Garden and marsh birds, one on video.")]
+        [InlineData("10002@N01/sets/72102", "Harbour (1)", null)]
         public void AlbumBoxShowsTheAlbumsDescriptionWhenItHasOne(string album, string header, string description)
         {
             using (var b = f.App("/photos/" + album))
