@@ -88,7 +88,9 @@ namespace Browser
                 Console.Write(browser.Run("wait 1500"));
                 string line;
                 while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
-                    if (line.Trim().Length > 0) Console.Write(browser.Run(line.Trim()));
+                    if (line.Trim().Length > 0)
+                        try { Console.Write(browser.Run(line.Trim())); }
+                        catch (Exception e) { Console.WriteLine("error: " + e.GetBaseException().Message); }
             }
         }
     }
