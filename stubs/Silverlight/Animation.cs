@@ -25,22 +25,13 @@ namespace System.Windows.Media.Animation
         public static KeyTime FromTimeSpan(TimeSpan t) { return new KeyTime { TimeSpan = t }; }
     }
 
-    public struct RepeatBehavior
-    {
-        public static RepeatBehavior Forever { get { return new RepeatBehavior(); } }
-    }
-
     public enum EasingMode { EaseOut, EaseIn, EaseInOut }
     public class EasingFunctionBase : DependencyObject { public EasingMode EasingMode { get; set; } }
     public class CubicEase : EasingFunctionBase { }
-    public class QuadraticEase : EasingFunctionBase { }
 
     public class Timeline : DependencyObject
     {
         public Duration Duration { get; set; }
-        public TimeSpan? BeginTime { get; set; }
-        public bool AutoReverse { get; set; }
-        public RepeatBehavior RepeatBehavior { get; set; }
         public event EventHandler Completed;
         internal void RaiseCompleted() { if (Completed != null) Completed(this, EventArgs.Empty); }
         /// <summary>The value the animation ends on, or null when it sets none.</summary>
@@ -70,7 +61,6 @@ namespace System.Windows.Media.Animation
     }
     public class EasingDoubleKeyFrame : DoubleKeyFrame { public EasingFunctionBase EasingFunction { get; set; } }
     public class LinearDoubleKeyFrame : DoubleKeyFrame { }
-    public class DiscreteDoubleKeyFrame : DoubleKeyFrame { }
 
     public class ObjectKeyFrame : DependencyObject
     {
@@ -126,7 +116,6 @@ namespace System.Windows.Media.Animation
 
         public void Stop() { _run++; }
         public void Pause() { }
-        public void Resume() { }
 
         void Apply(Timeline t, object target, PropertyPath path)
         {

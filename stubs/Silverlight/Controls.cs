@@ -13,7 +13,6 @@ namespace System.Windows.Controls
 {
     public enum Orientation { Vertical, Horizontal }
     public enum ScrollBarVisibility { Disabled, Auto, Hidden, Visible }
-    public enum SelectionMode { Single, Multiple, Extended }
 
     /// <summary>A list of children whose parent is set as they come and go.</summary>
     public class UIElementCollection : Collection<UIElement>
@@ -31,7 +30,6 @@ namespace System.Windows.Controls
         bool _enabled = true;
         public bool IsEnabled { get { return _enabled; } set { _enabled = value; } }
         public bool IsTabStop { get; set; }
-        public int TabIndex { get; set; }
         public Brush Foreground { get; set; }
         public Brush Background { get; set; }
         public Brush BorderBrush { get; set; }
@@ -40,7 +38,6 @@ namespace System.Windows.Controls
         public double FontSize { get; set; } = 11;
         public FontWeight FontWeight { get; set; }
         public FontFamily FontFamily { get; set; }
-        public FontStyle FontStyle { get; set; }
         public HorizontalAlignment HorizontalContentAlignment { get; set; }
         public VerticalAlignment VerticalContentAlignment { get; set; }
     }
@@ -85,14 +82,6 @@ namespace System.Windows.Controls
     /// <summary>The toolkit's WrapPanel.</summary>
     public class WrapPanel : Panel { public Orientation Orientation { get; set; } = Orientation.Horizontal; }
 
-    public class Canvas : Panel
-    {
-        static readonly DependencyProperty LeftProperty = DependencyProperty.RegisterAttached("Left", typeof(double), typeof(Canvas), null);
-        static readonly DependencyProperty TopProperty = DependencyProperty.RegisterAttached("Top", typeof(double), typeof(Canvas), null);
-        public static void SetLeft(UIElement e, double v) { e.SetValue(LeftProperty, v); }
-        public static void SetTop(UIElement e, double v) { e.SetValue(TopProperty, v); }
-    }
-
     public enum GridUnitType { Auto, Pixel, Star }
 
     public struct GridLength
@@ -121,7 +110,6 @@ namespace System.Windows.Controls
         public List<RowDefinition> RowDefinitions { get; } = new List<RowDefinition>();
         public List<ColumnDefinition> ColumnDefinitions { get; } = new List<ColumnDefinition>();
         public static void SetRow(FrameworkElement e, int v) { e.SetValue(RowProperty, v); }
-        public static int GetRow(FrameworkElement e) { return (int)e.GetValue(RowProperty); }
         public static void SetColumn(FrameworkElement e, int v) { e.SetValue(ColumnProperty, v); }
         public static void SetRowSpan(FrameworkElement e, int v) { e.SetValue(RowSpanProperty, v); }
         public static void SetColumnSpan(FrameworkElement e, int v) { e.SetValue(ColumnSpanProperty, v); }
@@ -159,10 +147,8 @@ namespace System.Windows.Controls
         public double FontSize { get; set; } = 11;
         public FontWeight FontWeight { get; set; }
         public FontFamily FontFamily { get; set; }
-        public FontStyle FontStyle { get; set; }
         public TextWrapping TextWrapping { get; set; }
         public TextTrimming TextTrimming { get; set; }
-        public TextAlignment TextAlignment { get; set; }
         public Thickness Padding { get; set; }
     }
 
@@ -181,7 +167,6 @@ namespace System.Windows.Controls
         }
         public bool IsReadOnly { get; set; }
         public TextWrapping TextWrapping { get; set; }
-        public bool AcceptsReturn { get; set; }
         public ScrollBarVisibility VerticalScrollBarVisibility { get; set; }
         public event TextChangedEventHandler TextChanged;
         public void SelectAll() { }
@@ -231,7 +216,6 @@ namespace System.Windows.Controls
     public class DataTemplate
     {
         internal Func<object, UIElement> Create;
-        public DependencyObject LoadContent() { return Create(null); }
     }
 
     [ContentProperty("Items")]
@@ -246,7 +230,6 @@ namespace System.Windows.Controls
         }
         public ObservableCollection<object> Items { get; private set; }
         public DataTemplate ItemTemplate { get; set; }
-        public string DisplayMemberPath { get; set; }
         public IEnumerable ItemsSource
         {
             get { return _source; }
@@ -298,11 +281,10 @@ namespace System.Windows.Controls
     public class ComboBoxItem : ListBoxItem { }
     public class ListBoxItem : ContentControl { public bool IsSelected { get; set; } }
 
-    public class ComboBox : Selector { public bool IsDropDownOpen { get; set; } }
+    public class ComboBox : Selector { }
 
     public class ListBox : Selector
     {
-        public SelectionMode SelectionMode { get; set; }
         internal int FirstVisible;
         public void ScrollIntoView(object item) { }
     }
@@ -347,14 +329,13 @@ namespace System.Windows.Controls
             get { return _date; }
             set
             {
-                if (value > DisplayDateEnd || value < DisplayDateStart) throw new ArgumentOutOfRangeException("value", "SelectedDate value is not valid.");
+                if (value > DisplayDateEnd) throw new ArgumentOutOfRangeException("value", "SelectedDate value is not valid.");
                 var old = _date; _date = value;
                 if (old != value && SelectedDateChanged != null)
                     SelectedDateChanged(this, new SelectionChangedEventArgs(new List<object> { old }, new List<object> { value }));
             }
         }
         public DateTime? DisplayDateEnd { get; set; }
-        public DateTime? DisplayDateStart { get; set; }
         public event EventHandler<SelectionChangedEventArgs> SelectedDateChanged;
     }
 
@@ -362,7 +343,6 @@ namespace System.Windows.Controls
     {
         static readonly DependencyProperty ToolTipProperty = DependencyProperty.RegisterAttached("ToolTip", typeof(object), typeof(ToolTipService), null);
         public static void SetToolTip(DependencyObject element, object value) { element.SetValue(ToolTipProperty, value); }
-        public static object GetToolTip(DependencyObject element) { return element.GetValue(ToolTipProperty); }
     }
 
     /// <summary>The SDK's ChildWindow: Show opens it in the host, setting DialogResult closes it.</summary>
@@ -370,7 +350,6 @@ namespace System.Windows.Controls
     {
         bool? _result;
         public object Title { get; set; }
-        public bool HasCloseButton { get; set; } = true;
         public event EventHandler Closed;
         public bool? DialogResult
         {
@@ -398,19 +377,16 @@ namespace System.Windows.Controls.Primitives
     public class ButtonBase : ContentControl
     {
         public event RoutedEventHandler Click;
-        public ClickMode ClickMode { get; set; }
         internal virtual void OnClick() { if (Click != null) Click(this, new RoutedEventArgs { OriginalSource = this }); }
         internal void PerformClick() { if (IsEnabled) OnClick(); }
     }
 
-    public enum ClickMode { Release, Press, Hover }
 
     public class ToggleButton : ButtonBase
     {
         bool? _checked = false;
         public bool? IsChecked { get { return _checked; } set { _checked = value; if (value == true) OnChecked(); } }
         internal virtual void OnChecked() { }
-        public bool IsThreeState { get; set; }
         internal override void OnClick() { IsChecked = !(IsChecked ?? false); base.OnClick(); }
     }
 
@@ -419,8 +395,6 @@ namespace System.Windows.Controls.Primitives
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(double), typeof(RangeBase), new PropertyMetadata(0.0, (d, e) => ((RangeBase)d).OnValueChanged((double)e.OldValue, (double)e.NewValue)));
         public double Minimum { get; set; }
         public double Maximum { get; set; } = 1;
-        public double SmallChange { get; set; } = 0.1;
-        public double LargeChange { get; set; } = 1;
         public double Value
         {
             get { return (double)GetValue(ValueProperty); }

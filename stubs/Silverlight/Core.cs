@@ -56,7 +56,6 @@ namespace System.Windows
         internal event Action<DependencyProperty> PropertyValueChanged;
 
         public Dispatcher Dispatcher { get { return Deployment.Current.Dispatcher; } }
-        public bool CheckAccess() { return Dispatcher.CheckAccess(); }
 
         public object GetValue(DependencyProperty dp)
         {
@@ -73,8 +72,6 @@ namespace System.Windows
                 dp.Metadata.Callback(this, new DependencyPropertyChangedEventArgs { Property = dp, OldValue = old, NewValue = value });
             if (PropertyValueChanged != null) PropertyValueChanged(dp);
         }
-
-        public void ClearValue(DependencyProperty dp) { _values.Remove(dp); }
     }
 
     public class Deployment : DependencyObject

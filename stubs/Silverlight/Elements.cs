@@ -14,8 +14,6 @@ namespace System.Windows
     public enum HorizontalAlignment { Left, Center, Right, Stretch }
     public enum VerticalAlignment { Top, Center, Bottom, Stretch }
     public enum TextWrapping { NoWrap, Wrap }
-    public enum TextAlignment { Center, Left, Right, Justify }
-    public enum FontStyle { Normal, Italic }
 
     public struct Thickness
     {
@@ -35,13 +33,6 @@ namespace System.Windows
     {
         public CornerRadius(double uniform) { TopLeft = uniform; }
         public double TopLeft { get; set; }
-    }
-
-    public struct Point
-    {
-        public Point(double x, double y) { X = x; Y = y; }
-        public double X { get; set; }
-        public double Y { get; set; }
     }
 
     public class RoutedEventArgs : EventArgs
@@ -102,11 +93,8 @@ namespace System.Windows
         public double Opacity { get { return _opacity; } set { _opacity = value; } }
         public bool IsHitTestVisible { get; set; } = true;
         public Transform RenderTransform { get; set; }
-        public Point RenderTransformOrigin { get; set; }
         public Projection Projection { get; set; }
         public Effect Effect { get; set; }
-        public Geometry Clip { get; set; }
-        public Brush OpacityMask { get; set; }
 
         public event MouseButtonEventHandler MouseLeftButtonDown, MouseLeftButtonUp;
         public event MouseEventHandler MouseEnter, MouseLeave, MouseMove;
@@ -205,10 +193,6 @@ namespace System.Windows
         public object Tag { get; set; }
         public double Width { get; set; } = double.NaN;
         public double Height { get; set; } = double.NaN;
-        public double MinWidth { get; set; }
-        public double MinHeight { get; set; }
-        public double MaxWidth { get; set; } = double.PositiveInfinity;
-        public double MaxHeight { get; set; } = double.PositiveInfinity;
         /// <summary>No layout runs here: the actual size is the size set, or 0.</summary>
         public double ActualWidth { get { return double.IsNaN(Width) ? 0 : Width; } }
         public double ActualHeight { get { return double.IsNaN(Height) ? 0 : Height; } }
@@ -219,7 +203,6 @@ namespace System.Windows
         public object DataContext { get; set; }
         public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
         public DependencyObject Parent { get { return VisualParent; } }
-        public FlowDirection FlowDirection { get; set; }
 
         public Style Style
         {
@@ -232,7 +215,7 @@ namespace System.Windows
             }
         }
 
-        public event RoutedEventHandler Loaded, Unloaded;
+        public event RoutedEventHandler Loaded;
         public event SizeChangedEventHandler SizeChanged;
 
         internal void RaiseLoaded() { if (Loaded != null) Loaded(this, new RoutedEventArgs { OriginalSource = this }); }
@@ -255,7 +238,6 @@ namespace System.Windows
         }
     }
 
-    public enum FlowDirection { LeftToRight, RightToLeft }
 
     public static class MessageBox
     {
@@ -319,9 +301,7 @@ namespace System.Windows.Input
 
     public class MouseEventArgs : RoutedEventArgs
     {
-        readonly UIElement _source;
-        internal MouseEventArgs(UIElement source) { _source = source; OriginalSource = source; }
-        public Point GetPosition(UIElement relativeTo) { return new Point(0, 0); }
+        internal MouseEventArgs(UIElement source) { OriginalSource = source; }
     }
 
     public class MouseButtonEventArgs : MouseEventArgs, IHandled
@@ -340,7 +320,6 @@ namespace System.Windows.Input
     public class KeyEventArgs : RoutedEventArgs, IHandled
     {
         public Key Key { get; internal set; }
-        public int PlatformKeyCode { get; internal set; }
         public bool Handled { get; set; }
     }
 

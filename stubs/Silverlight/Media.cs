@@ -33,7 +33,6 @@ namespace System.Windows.Media
     {
         public static Color Black { get { return Color.FromArgb(255, 0, 0, 0); } }
         public static Color White { get { return Color.FromArgb(255, 255, 255, 255); } }
-        public static Color Gray { get { return Color.FromArgb(255, 128, 128, 128); } }
         public static Color Yellow { get { return Color.FromArgb(255, 255, 255, 0); } }
         public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
     }
@@ -61,17 +60,15 @@ namespace System.Windows.Media
         public static FontWeight Bold { get { return new FontWeight { Name = "Bold" }; } }
     }
 
-    public class Geometry : DependencyObject { }
     public class Transform : DependencyObject { }
     public class TranslateTransform : Transform { public double X { get; set; } public double Y { get; set; } }
-    public class ScaleTransform : Transform { public double ScaleX { get; set; } = 1; public double ScaleY { get; set; } = 1; }
     public class RotateTransform : Transform { public double Angle { get; set; } }
 
     [Markup.ContentProperty("Children")]
     public class TransformGroup : Transform { public System.Collections.Generic.List<Transform> Children { get; } = new System.Collections.Generic.List<Transform>(); }
 
     public class Projection : DependencyObject { }
-    public class PlaneProjection : Projection { public double RotationY { get; set; } public double RotationX { get; set; } }
+    public class PlaneProjection : Projection { public double RotationY { get; set; } }
 
     public class ImageSource : DependencyObject { }
 }
@@ -91,7 +88,6 @@ namespace System.Windows.Media.Effects
 
 namespace System.Windows.Media.Imaging
 {
-    public enum BitmapCreateOptions { None, DelayCreation, IgnoreImageCache }
 
     /// <summary>Fetches its address (http through the machine's proxy setting, or an app resource) and raises ImageOpened or ImageFailed on the UI thread.</summary>
     public class BitmapImage : ImageSource
@@ -102,10 +98,8 @@ namespace System.Windows.Media.Imaging
         public BitmapImage() { }
         public BitmapImage(Uri uriSource) { UriSource = uriSource; }
 
-        public BitmapCreateOptions CreateOptions { get; set; }
         public event EventHandler<RoutedEventArgs> ImageOpened;
         public event EventHandler<ExceptionRoutedEventArgs> ImageFailed;
-        public int PixelLength { get; private set; }
 
         public Uri UriSource
         {
@@ -123,9 +117,9 @@ namespace System.Windows.Media.Imaging
                 try
                 {
                     if (uri.IsAbsoluteUri && uri.Scheme.StartsWith("http"))
-                        PixelLength = (await Http.GetByteArrayAsync(uri)).Length;
+                        await Http.GetByteArrayAsync(uri);
                     else
-                        using (var s = Markup.XamlLoader.OpenResource(uri)) PixelLength = (int)s.Length;
+                        Markup.XamlLoader.OpenResource(uri).Dispose();
                     d.BeginInvoke(() => { if (ImageOpened != null) ImageOpened(this, new RoutedEventArgs { OriginalSource = this }); });
                 }
                 catch (Exception e)

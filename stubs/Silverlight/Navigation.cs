@@ -38,12 +38,6 @@ namespace System.Windows.Navigation
         internal NavigationService(Controls.Frame frame) { _frame = frame; }
         public bool Navigate(Uri source) { return _frame.Navigate(source); }
         public Uri Source { get { return _frame.Source; } }
-        public Uri CurrentSource { get { return _frame.CurrentSource; } }
-    }
-
-    public abstract class UriMapperBase
-    {
-        public abstract Uri MapUri(Uri uri);
     }
 
     public class UriMapping
@@ -65,10 +59,10 @@ namespace System.Windows.Navigation
     }
 
     [ContentProperty("UriMappings")]
-    public class UriMapper : UriMapperBase
+    public class UriMapper
     {
         public List<UriMapping> UriMappings { get; } = new List<UriMapping>();
-        public override Uri MapUri(Uri uri)
+        public Uri MapUri(Uri uri)
         {
             return UriMappings.Select(m => m.MapUri(uri)).FirstOrDefault(u => u != null) ?? uri;
         }
@@ -84,7 +78,6 @@ namespace System.Windows.Controls
         public NavigationContext NavigationContext { get; internal set; }
         public NavigationCacheMode NavigationCacheMode { get; set; }
         protected internal virtual void OnNavigatedTo(NavigationEventArgs e) { }
-        protected internal virtual void OnNavigatedFrom(NavigationEventArgs e) { }
     }
 
     /// <summary>Maps each address through its UriMapper, creates (or reuses a cached) Page from the mapped XAML, and shows it.</summary>
@@ -105,8 +98,7 @@ namespace System.Windows.Controls
         }
 
         public Uri Source { get; set; }
-        public Uri CurrentSource { get; private set; }
-        public UriMapperBase UriMapper { get; set; }
+        public UriMapper UriMapper { get; set; }
         public event NavigatedEventHandler Navigated;
         public event NavigationFailedEventHandler NavigationFailed;
 
@@ -150,10 +142,8 @@ namespace System.Windows.Controls
                 var kv = pair.Split(new[] { '=' }, 2);
                 qs[Browser.HttpUtility.UrlDecode(kv[0])] = kv.Length > 1 ? Browser.HttpUtility.UrlDecode(kv[1]) : "";
             }
-            if (Content is Page old) old.OnNavigatedFrom(new NavigationEventArgs(page, original));
             page.NavigationContext = new NavigationContext { QueryString = qs };
             page.NavigationService = new NavigationService(this);
-            CurrentSource = original;
             Silverlight.Hosting.Plugin.Fragment = original.OriginalString;
             Content = page;
             var done = new NavigationEventArgs(page, original);

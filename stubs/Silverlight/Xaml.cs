@@ -275,8 +275,6 @@ namespace System.Windows.Markup
             if (t == typeof(FontFamily)) return new FontFamily(s);
             if (t == typeof(PropertyPath)) return new PropertyPath(s);
             if (t == typeof(Type)) return ResolveType(XName.Get(s, "presentation"), null);
-            if (t == typeof(RepeatBehavior)) return RepeatBehavior.Forever;
-            if (t == typeof(Point)) { var p = s.Split(','); return new Point(double.Parse(p[0], Inv), double.Parse(p[1], Inv)); }
             if (t == typeof(object)) return s;
             throw new InvalidOperationException("Cannot convert '" + s + "' to " + t.Name);
         }

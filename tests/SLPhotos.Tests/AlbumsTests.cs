@@ -75,15 +75,17 @@ namespace SLPhotos.Tests
             {
                 b.WaitFor(v => v.Contains("txtSetCount: 1 set"));
                 b.Run("enter person");
-                Assert.Contains("txtLocation: Norfolk, England", b.Run("show"));
+                Assert.Contains("txtLocation: Norfolk, England", b.WaitFor(v => v.Contains("txtLocation: Norfolk")));
                 foreach (var (link, path, shown) in new[] { ("Photostream", "", "Photostream (3)"), ("Interesting", "/interest", "Interesting (3)"),
                     ("Favorites", "/favorites", "Favorites (1)"), ("Albums", "/sets", "txtSetCount: 1 set") })
                 {
                     b.Run("enter person");
+                    b.WaitFor(v => v.Contains("txtLocation: Norfolk"));
                     b.Run("click " + link);
                     Assert.Contains(shown, b.WaitFor(v => v.Contains(Page + "/photos/10003@N01" + path + "\n") && v.Contains(shown)));
                 }
                 b.Run("enter person");
+                b.WaitFor(v => v.Contains("txtLocation: Norfolk"));
                 b.Run("click lnkEmbed");
                 Assert.Contains("uid=10003@N01,", b.WaitFor(v => v.Contains("txtEmbedText")));
             }
