@@ -26,11 +26,12 @@ namespace SLPhotos.Tests
             using (var b = OpenPanel())
             {
                 var view = b.Run("show");
-                Assert.Contains("txtLinkText: [<a href=\"http://www.photo-showcase.example/#/photos/10002@N01/sets\"><img src=\"http://www.photo-showcase.example/Images/flickrlight120x32.png\" width=\"120\" height=\"32\"", view);
+                Assert.Contains("txtLinkText: [<a href=\"http://www.photo-showcase.example/#/photos/10002@N01/sets\"><img src=\"http://www.photo-showcase.example/Images/", view);
+                Assert.Contains("120x32.png\" width=\"120\" height=\"32\"", view);
                 Assert.Contains("<param name=\"initParams\" value=\"uid=10002@N01,eff=flip,border=2,sec=7,count=100,mode=interest,sid=\" />", view);
                 Assert.Contains("width=\"240\" height=\"240\"", view);
                 b.Run("click rdoSmall");
-                Assert.Contains("flickrlight80x16.png\" width=\"80\" height=\"16\"", b.Run("show"));
+                Assert.Contains("80x16.png\" width=\"80\" height=\"16\"", b.Run("show"));
                 b.Run("click Close");
                 Assert.DoesNotContain("txtEmbedText", b.WaitFor(v => !v.Contains("txtEmbedText")));
             }

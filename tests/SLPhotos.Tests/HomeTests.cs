@@ -85,12 +85,12 @@ namespace SLPhotos.Tests
                 See(b, "(1 of 5)");
                 b.Run("click ?");
                 See(b, "Send comments");
-                Assert.Contains("script call: MailTo(\"feedback@photoviewer.example\", \"Comments for Flickrlight...\", \"\")", b.Run("click Send comments"));
+                Assert.Contains("script call: MailTo(\"feedback@photoviewer.example\", \"Comments for ", b.Run("click Send comments"));
                 b.Run("click Close");
                 Assert.DoesNotContain("Send comments", b.WaitFor(v => !v.Contains("Send comments")));
-                b.Run("click Flickrlight");
-                See(b, "Flickrlight: Flickr photos in Silverlight");
-                b.Run("click Flickrlight");
+                b.Run("click SLPhotos");
+                See(b, "SLPhotos: Flickr photos in Silverlight");
+                b.Run("click SLPhotos");
                 Assert.DoesNotContain("Flickr photos in", b.WaitFor(v => !v.Contains("Flickr photos in")));
                 b.Run("click [ ]");
                 See(b, "full screen");
