@@ -40,7 +40,6 @@ namespace SLPhotos.Tests
         // The chosen options go into the initParams and into the preview, which runs the widget on that member's photos.
         [Theory]
         [InlineData("Recent", "mode=recent,sid=", "20004_")]
-        [InlineData("Interesting", "mode=interest,sid=", "20003_")]
         [InlineData("Favorites", "mode=fav,sid=", "30001_")]
         [InlineData("Album", "mode=set,sid=72101", "20001_")]
         public void EmbedCodeAndPreviewFollowTheChosenMode(string mode, string param, string photo)

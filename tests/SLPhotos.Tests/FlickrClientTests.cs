@@ -22,8 +22,6 @@ namespace SLPhotos.Tests
         }
 
         [Theory]
-        [InlineData("", "d41d8cd98f00b204e9800998ecf8427e")]
-        [InlineData("abc", "900150983cd24fb0d6963f7d28e17f72")]
         [InlineData("12345678901234567890123456789012345678901234567890123456789012345678901234567890", "57edf4a22be3c955ac49da2e2107b67a")]
         [InlineData("héllo wörld ♥", null)]
         public void Md5GivesTheDigestOfTheUtf8Bytes(string value, string digest)

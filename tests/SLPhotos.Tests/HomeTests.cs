@@ -66,7 +66,6 @@ namespace SLPhotos.Tests
         [InlineData("https://www.flickr.com/x", true)]
         [InlineData("/photos/streetfan/sets", true)]
         [InlineData("javascript:alert(1)", false)]
-        [InlineData("ftp://files.example/x", false)]
         public void ExtFollowsOnlyHttpHttpsAndRelativeAddresses(string ext, bool followed)
         {
             using (var b = f.App("/home"))

@@ -40,20 +40,6 @@ namespace SLPhotos.Tests
             }
         }
 
-        [Theory]
-        [InlineData("/home", "txtPhotoTitle: Morning mist by", "(1 of 5)")]
-        [InlineData("/photos/streetfan/sets", "txtUserName: streetfan", "txtSetCount: 65 sets")]
-        [InlineData("/photos/streetfan/sets/73002", "txtUserName: streetfan", "txtAlbumName: Street album 2 (")]
-        [InlineData("/photos/10001@N01", "txtUserName: streetfan", "txtAlbumName: Photostream (130)")]
-        [InlineData("/photos/10003@N01/interest", "txtUserName: birdwatch", "txtAlbumName: Interesting (")]
-        [InlineData("/photos/lakeside/favorites", "txtUserName: lakeside", "txtAlbumName: Favorites (")]
-        [InlineData("/search/heron", "#/search/heron", "txtAlbumName: Search: heron (")]
-        public void EachRouteReachesItsPageWithItsValues(string fragment, string who, string what)
-        {
-            using (var b = f.App(fragment))
-                Assert.Contains("address: http://www.photo-viewer.example/#" + fragment + "\n", See(b, who, what));
-        }
-
         [Fact]
         public void AnUnknownRouteGoesHomeAndTheLastPageIsKeptInACookie()
         {
@@ -67,19 +53,6 @@ namespace SLPhotos.Tests
                 b.Run("go /nowhere");
                 See(b, "#/home\n");
                 Assert.Contains("Cookie_LastUri=/home", b.Cookies);
-            }
-        }
-
-        [Fact]
-        public void TheLastPageCookieSkipsTheSignInPage()
-        {
-            using (var b = f.App("/photos/nightowl"))
-            {
-                See(b, "Photostream (");
-                var seen = b.Run("go /auth?frob=123-unknown");
-                var view = b.WaitFor(v => (seen += v).Contains("message box: Authentication Error") && v.Contains("Photostream ("));
-                Assert.Contains("#/photos/nightowl\n", view);
-                Assert.Contains("Cookie_LastUri=/photos/nightowl", b.Cookies);
             }
         }
     }

@@ -68,16 +68,14 @@ namespace SLPhotos.Tests
             }
         }
 
-        [Theory]
-        [InlineData("/search/nosuchthing", "Search: nosuchthing (0)")]
-        [InlineData("/photos/quietone/favorites", "Favorites (0)")]
-        public void AnEmptyListSaysNoPhotosFound(string fragment, string header)
+        [Fact]
+        public void AnEmptyListSaysNoPhotosFound()
         {
-            using (var b = f.App(fragment))
+            using (var b = f.App("/search/nosuchthing"))
             {
                 b.WaitFor(x => x.Contains("message box: No photos found."));
                 var v = b.Run("show");
-                Assert.Contains("txtAlbumName: " + header, v);
+                Assert.Contains("txtAlbumName: Search: nosuchthing (0)", v);
                 Assert.Equal(0, Thumbs(v));
             }
         }

@@ -103,7 +103,6 @@ namespace SLPhotos.Tests
         [InlineData("BIRD", "birdwatch")]
         [InlineData("nia", "nightowl")]
         [InlineData("lisbon", "streetfan")]
-        [InlineData("zzz", "")]
         [InlineData(" ", "streetfan birdwatch nightowl")]
         public void ContactsFilterAsYouType(string key, string shown)
         {

@@ -6,7 +6,7 @@ using SLPhotos.Controls.Flickr;
 namespace SLPhotos.Controls.UI
 {
     /// <summary>
-    /// An album cover with its title and photo count; the album is kept in Tag.
+    /// An album cover with its title; the album is kept in Tag.
     /// </summary>
     public partial class AlbumIcon : UserControl
     {
@@ -15,7 +15,6 @@ namespace SLPhotos.Controls.UI
             InitializeComponent();
             this.Tag = set;
             txtTitle.Text = set.Title;
-            txtCount.Text = set.Photos + " photos";
         }
 
         public void LoadCoverPhoto()
