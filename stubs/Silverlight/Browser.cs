@@ -61,7 +61,6 @@ namespace System.Windows.Browser
     {
         public static string HtmlEncode(string s) { return WebUtility.HtmlEncode(s); }
         public static string HtmlDecode(string s) { return WebUtility.HtmlDecode(s); }
-        public static string UrlEncode(string s) { return WebUtility.UrlEncode(s); }
         public static string UrlDecode(string s) { return WebUtility.UrlDecode(s); }
     }
 }
@@ -154,13 +153,12 @@ namespace System.Windows.Automation.Peers
 
 namespace Silverlight.Hosting
 {
-    /// <summary>The plug-in's side of the host: the page address and fragment, cookies, open child windows, focus, and what it hands to the browser.</summary>
+    /// <summary>The plug-in's side of the host: the page address and fragment, cookies, open child windows, and what it hands to the browser.</summary>
     public static class Plugin
     {
         public static readonly List<ChildWindow> Windows = new List<ChildWindow>();
         public static readonly Dictionary<string, string> Cookies = new Dictionary<string, string>();
         public static readonly List<string> Log = new List<string>();
-        public static UIElement Focused;
         public static string Fragment;
         /// <summary>Raised with the address and target window when the app navigates the browser.</summary>
         public static event Action<Uri, string> Navigating;

@@ -36,8 +36,6 @@ namespace System.Windows.Controls
         public Thickness BorderThickness { get; set; }
         public Thickness Padding { get; set; }
         public double FontSize { get; set; } = 11;
-        public FontWeight FontWeight { get; set; }
-        public FontFamily FontFamily { get; set; }
         public HorizontalAlignment HorizontalContentAlignment { get; set; }
         public VerticalAlignment VerticalContentAlignment { get; set; }
     }
@@ -53,8 +51,6 @@ namespace System.Windows.Controls
         }
         internal override IEnumerable<UIElement> LogicalChildren { get { if (_content is UIElement e) yield return e; } }
     }
-
-    public class ContentPresenter : ContentControl { }
 
     [ContentProperty("Content")]
     public class UserControl : Control
@@ -145,8 +141,6 @@ namespace System.Windows.Controls
         public List<Documents.Inline> Inlines { get; } = new List<Documents.Inline>();
         public Brush Foreground { get; set; }
         public double FontSize { get; set; } = 11;
-        public FontWeight FontWeight { get; set; }
-        public FontFamily FontFamily { get; set; }
         public TextWrapping TextWrapping { get; set; }
         public TextTrimming TextTrimming { get; set; }
         public Thickness Padding { get; set; }
@@ -163,7 +157,7 @@ namespace System.Windows.Controls
         public string Text
         {
             get { return _text; }
-            set { _text = value ?? ""; if (TextChanged != null) TextChanged(this, new TextChangedEventArgs { OriginalSource = this }); }
+            set { _text = value ?? ""; if (TextChanged != null) TextChanged(this, new TextChangedEventArgs()); }
         }
         public bool IsReadOnly { get; set; }
         public TextWrapping TextWrapping { get; set; }
@@ -278,8 +272,7 @@ namespace System.Windows.Controls
         internal override void OnClick() { IsChecked = false; base.OnClick(); }
     }
 
-    public class ComboBoxItem : ListBoxItem { }
-    public class ListBoxItem : ContentControl { public bool IsSelected { get; set; } }
+    public class ComboBoxItem : ContentControl { }
 
     public class ComboBox : Selector { }
 
@@ -377,7 +370,7 @@ namespace System.Windows.Controls.Primitives
     public class ButtonBase : ContentControl
     {
         public event RoutedEventHandler Click;
-        internal virtual void OnClick() { if (Click != null) Click(this, new RoutedEventArgs { OriginalSource = this }); }
+        internal virtual void OnClick() { if (Click != null) Click(this, new RoutedEventArgs()); }
         internal void PerformClick() { if (IsEnabled) OnClick(); }
     }
 
@@ -403,7 +396,7 @@ namespace System.Windows.Controls.Primitives
         public event RoutedPropertyChangedEventHandler<double> ValueChanged;
         void OnValueChanged(double oldValue, double newValue)
         {
-            if (ValueChanged != null) ValueChanged(this, new RoutedPropertyChangedEventArgs<double>(oldValue, newValue) { OriginalSource = this });
+            if (ValueChanged != null) ValueChanged(this, new RoutedPropertyChangedEventArgs<double>(oldValue, newValue));
         }
     }
 
@@ -421,7 +414,7 @@ namespace System.Windows.Controls.Primitives
                 _index = value;
                 if (SelectionChanged != null)
                     SelectionChanged(this, new SelectionChangedEventArgs(old == null ? new List<object>() : new List<object> { old },
-                        SelectedItem == null ? new List<object>() : new List<object> { SelectedItem }) { OriginalSource = this });
+                        SelectedItem == null ? new List<object>() : new List<object> { SelectedItem }));
             }
         }
         public object SelectedItem

@@ -35,10 +35,7 @@ namespace System.Windows
         public double TopLeft { get; set; }
     }
 
-    public class RoutedEventArgs : EventArgs
-    {
-        public object OriginalSource { get; internal set; }
-    }
+    public class RoutedEventArgs : EventArgs { }
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
     public class ExceptionRoutedEventArgs : RoutedEventArgs
@@ -154,18 +151,17 @@ namespace System.Windows
             });
         }
 
-        public bool Focus() { Silverlight.Hosting.Plugin.Focused = this; if (GotFocus != null) GotFocus(this, new RoutedEventArgs { OriginalSource = this }); return true; }
+        public bool Focus() { if (GotFocus != null) GotFocus(this, new RoutedEventArgs()); return true; }
 
         public void UpdateLayout() { }
 
-        internal void RaiseMouseEnter() { if (MouseEnter != null) MouseEnter(this, new MouseEventArgs(this)); }
-        internal void RaiseMouseLeave() { if (MouseLeave != null) MouseLeave(this, new MouseEventArgs(this)); }
-        internal void RaiseMouseMove() { if (MouseMove != null) MouseMove(this, new MouseEventArgs(this)); }
+        internal void RaiseMouseEnter() { if (MouseEnter != null) MouseEnter(this, new MouseEventArgs()); }
+        internal void RaiseMouseLeave() { if (MouseLeave != null) MouseLeave(this, new MouseEventArgs()); }
+        internal void RaiseMouseMove() { if (MouseMove != null) MouseMove(this, new MouseEventArgs()); }
 
         /// <summary>Mouse-button, wheel and key events bubble from the source up its parents until one handles them.</summary>
         internal static void Bubble(UIElement source, Func<UIElement, Delegate> handlers, RoutedEventArgs args)
         {
-            args.OriginalSource = source;
             for (var e = source; e != null; e = e.VisualParent)
             {
                 var h = handlers(e);
@@ -174,9 +170,9 @@ namespace System.Windows
             }
         }
 
-        internal void RaiseMouseDown() { Bubble(this, e => e.MouseLeftButtonDown, new MouseButtonEventArgs(this)); }
-        internal void RaiseMouseUp() { Bubble(this, e => e.MouseLeftButtonUp, new MouseButtonEventArgs(this)); }
-        internal void RaiseWheel(int delta) { Bubble(this, e => e.MouseWheel, new MouseWheelEventArgs(this) { Delta = delta }); }
+        internal void RaiseMouseDown() { Bubble(this, e => e.MouseLeftButtonDown, new MouseButtonEventArgs()); }
+        internal void RaiseMouseUp() { Bubble(this, e => e.MouseLeftButtonUp, new MouseButtonEventArgs()); }
+        internal void RaiseWheel(int delta) { Bubble(this, e => e.MouseWheel, new MouseWheelEventArgs { Delta = delta }); }
         internal void RaiseKeyDown(Key key) { Bubble(this, e => e.KeyDown, new KeyEventArgs { Key = key }); }
         internal void RaiseKeyUp(Key key) { Bubble(this, e => e.KeyUp, new KeyEventArgs { Key = key }); }
     }
@@ -218,7 +214,7 @@ namespace System.Windows
         public event RoutedEventHandler Loaded;
         public event SizeChangedEventHandler SizeChanged;
 
-        internal void RaiseLoaded() { if (Loaded != null) Loaded(this, new RoutedEventArgs { OriginalSource = this }); }
+        internal void RaiseLoaded() { if (Loaded != null) Loaded(this, new RoutedEventArgs()); }
 
         /// <summary>Looks the name up in the XAML name scope this element belongs to.</summary>
         public object FindName(string name)
@@ -299,20 +295,15 @@ namespace System.Windows.Input
         public static ModifierKeys Modifiers { get; internal set; }
     }
 
-    public class MouseEventArgs : RoutedEventArgs
-    {
-        internal MouseEventArgs(UIElement source) { OriginalSource = source; }
-    }
+    public class MouseEventArgs : RoutedEventArgs { }
 
     public class MouseButtonEventArgs : MouseEventArgs, IHandled
     {
-        internal MouseButtonEventArgs(UIElement source) : base(source) { }
         public bool Handled { get; set; }
     }
 
     public class MouseWheelEventArgs : MouseEventArgs, IHandled
     {
-        internal MouseWheelEventArgs(UIElement source) : base(source) { }
         public int Delta { get; internal set; }
         public bool Handled { get; set; }
     }

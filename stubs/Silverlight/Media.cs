@@ -46,26 +46,9 @@ namespace System.Windows.Media
         public Color Color { get; set; }
     }
 
-    public class FontFamily
-    {
-        public FontFamily(string familyName) { Source = familyName; }
-        public string Source { get; private set; }
-    }
-
-    public struct FontWeight { internal string Name; public override string ToString() { return Name; } }
-
-    public static class FontWeights
-    {
-        public static FontWeight Normal { get { return new FontWeight { Name = "Normal" }; } }
-        public static FontWeight Bold { get { return new FontWeight { Name = "Bold" }; } }
-    }
-
     public class Transform : DependencyObject { }
     public class TranslateTransform : Transform { public double X { get; set; } public double Y { get; set; } }
     public class RotateTransform : Transform { public double Angle { get; set; } }
-
-    [Markup.ContentProperty("Children")]
-    public class TransformGroup : Transform { public System.Collections.Generic.List<Transform> Children { get; } = new System.Collections.Generic.List<Transform>(); }
 
     public class Projection : DependencyObject { }
     public class PlaneProjection : Projection { public double RotationY { get; set; } }
@@ -120,11 +103,11 @@ namespace System.Windows.Media.Imaging
                         await Http.GetByteArrayAsync(uri);
                     else
                         Markup.XamlLoader.OpenResource(uri).Dispose();
-                    d.BeginInvoke(() => { if (ImageOpened != null) ImageOpened(this, new RoutedEventArgs { OriginalSource = this }); });
+                    d.BeginInvoke(() => { if (ImageOpened != null) ImageOpened(this, new RoutedEventArgs()); });
                 }
                 catch (Exception e)
                 {
-                    d.BeginInvoke(() => { if (ImageFailed != null) ImageFailed(this, new ExceptionRoutedEventArgs { ErrorException = e, OriginalSource = this }); });
+                    d.BeginInvoke(() => { if (ImageFailed != null) ImageFailed(this, new ExceptionRoutedEventArgs { ErrorException = e }); });
                 }
             });
         }

@@ -271,8 +271,6 @@ namespace System.Windows.Markup
             if (t == typeof(TimeSpan)) return TimeSpan.Parse(s, Inv);
             if (t == typeof(GridLength)) return GridLength.Parse(s);
             if (t == typeof(Cursor)) return typeof(Cursors).GetProperty(s).GetValue(null);
-            if (t == typeof(FontWeight)) return typeof(FontWeights).GetProperty(s).GetValue(null);
-            if (t == typeof(FontFamily)) return new FontFamily(s);
             if (t == typeof(PropertyPath)) return new PropertyPath(s);
             if (t == typeof(Type)) return ResolveType(XName.Get(s, "presentation"), null);
             if (t == typeof(object)) return s;
