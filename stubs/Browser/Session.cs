@@ -9,6 +9,7 @@ using System.Runtime.Loader;
 using System.Text;
 using System.Threading;
 using System.Windows;
+using System.Windows.Browser;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
@@ -26,7 +27,7 @@ namespace Browser
         /// <summary>Set when the browser came back to the app's own page: the address to open it at again.</summary>
         public string Reopen { get; private set; }
 
-        public string Cookies { get { return string.Join("; ", Plugin.Cookies.Select(c => c.Key + "=" + c.Value)); } }
+        public string Cookies { get { return HtmlPage.Document.Cookies; } }
 
         public void Open(string assemblyPath, string address, string initParams, string cookies)
         {
@@ -34,7 +35,7 @@ namespace Browser
             _page = hash < 0 ? address : address.Substring(0, hash);
             Plugin.Fragment = hash < 0 ? null : address.Substring(hash + 1);
             foreach (var c in cookies.Split(new[] { "; " }, StringSplitOptions.RemoveEmptyEntries))
-                Plugin.Cookies[c.Split('=')[0]] = c.Substring(c.IndexOf('=') + 1);
+                HtmlPage.Document.SetProperty("cookie", c);
             Plugin.Navigating += Navigating;
             var asm = AssemblyLoadContext.GetLoadContext(GetType().Assembly).LoadFromAssemblyPath(assemblyPath);
             var appType = asm.GetTypes().First(t => typeof(Application).IsAssignableFrom(t));
@@ -76,7 +77,7 @@ namespace Browser
             if (verb == "wait") Thread.Sleep(int.Parse(name ?? "1000"));
             else if (verb == "show") output.Append(Ui(Show));
             else if (verb == "go") Ui(() => Frames().First().Navigate(new Uri(name, UriKind.Relative)));
-            else Ui(() => { Act(verb, Find(name), rest); return 0; });
+            else Ui(() => { Act(verb, name == null ? null : Find(name), rest); return 0; });
             Thread.Sleep(50);
             lock (Plugin.Log)
             {

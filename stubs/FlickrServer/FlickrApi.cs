@@ -82,7 +82,7 @@ namespace FlickrReplacement
             }
             catch (FlickrError e)
             {
-                return $"{Decl}<rsp stat=\"fail\"><err code=\"{e.Code}\" msg=\"{System.Security.SecurityElement.Escape(e.Message)}\" /></rsp>";
+                return Decl + new XElement("rsp", Attrs(("stat", "fail")), new XElement("err", Attrs(("code", e.Code), ("msg", e.Message)))).ToString(SaveOptions.DisableFormatting);
             }
             return Decl + new XElement("rsp", Attrs(("stat", "ok")), body).ToString(SaveOptions.DisableFormatting);
         }
@@ -220,11 +220,13 @@ namespace FlickrReplacement
         {
             lock (gate)
             {
-                var id = ++serial + "-" + RandomNumberGenerator.GetHexString(16, true);
+                var id = NewId();
                 frobs[id] = new Frob { Key = key, Nsid = nsid, Perms = perms, Expires = DateTime.UtcNow.AddHours(1) };
                 return id;
             }
         }
+
+        string NewId() => ++serial + "-" + RandomNumberGenerator.GetHexString(16, true);
 
         Frob LiveFrob(Dictionary<string, string> q) =>
             frobs.TryGetValue(Get(q, "frob") ?? "", out var f) && f.Key == Get(q, "api_key") && f.Expires > DateTime.UtcNow ? f : throw Err(108, "Invalid frob");
@@ -235,7 +237,7 @@ namespace FlickrReplacement
             {
                 var f = LiveFrob(q);
                 if (f.Nsid == null) throw Err(108, "Invalid frob");
-                if (f.Token == null) tokens[f.Token = ++serial + "-" + RandomNumberGenerator.GetHexString(16, true)] = (f.Nsid, f.Perms);
+                if (f.Token == null) tokens[f.Token = NewId()] = (f.Nsid, f.Perms);
                 return AuthEl(f.Token, tokens[f.Token]);
             }
         }

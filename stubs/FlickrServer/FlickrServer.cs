@@ -20,17 +20,17 @@ namespace FlickrReplacement
         public string ProxyUrl => "http://127.0.0.1:" + Port;
         public IReadOnlyList<string> Requests { get { lock (requests) return requests.ToArray(); } }
 
-        FlickrServer(int port, string dataFile)
+        FlickrServer(int port)
         {
-            api = new FlickrApi(FlickrData.Load(dataFile ?? Path.Combine(AppContext.BaseDirectory, "flickr-data.xml")));
+            api = new FlickrApi(FlickrData.Load(Path.Combine(AppContext.BaseDirectory, "flickr-data.xml")));
             listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             Port = ((IPEndPoint)listener.LocalEndpoint).Port;
             _ = Accept();
         }
 
-        /// <summary>Starts serving on the port (0: a free one) from the data file (default: flickr-data.xml beside the assembly).</summary>
-        public static FlickrServer Start(int port = 0, string dataFile = null) => new(port, dataFile);
+        /// <summary>Starts serving on the port (0: a free one) from flickr-data.xml beside the assembly.</summary>
+        public static FlickrServer Start(int port = 0) => new(port);
 
         public void Dispose() => listener.Stop();
 
@@ -61,27 +61,22 @@ namespace FlickrReplacement
                 var lines = Encoding.Latin1.GetString(head.ToArray()).Split("\r\n");
                 var first = lines[0].Split(' ');
                 string host = null;
-                int length = 0;
                 foreach (var l in lines[1..])
                 {
                     int i = l.IndexOf(':');
                     if (i < 0) continue;
                     var (name, value) = (l[..i].Trim().ToLowerInvariant(), l[(i + 1)..].Trim());
                     if (name == "host") host = value;
-                    if (name == "content-length") int.TryParse(value, out length);
                 }
-                var body = new byte[length];
-                for (int n = 0, r; n < length; n += r) if ((r = s.Read(body, n, length - n)) <= 0) return;
                 if (first.Length < 3) { Send(s, 400, "text/plain", "Bad request"u8.ToArray(), null); return; }
                 var target = first[1];
                 var url = target.StartsWith("http://", StringComparison.OrdinalIgnoreCase) ? target : "http://" + host + target;
                 lock (requests) requests.Add(url);
-                if (first[0] is not ("GET" or "POST")) { Send(s, 405, "text/plain", "Method not allowed"u8.ToArray(), null); return; }
+                if (first[0] != "GET") { Send(s, 405, "text/plain", "Method not allowed"u8.ToArray(), null); return; }
                 if (!Uri.TryCreate(url, UriKind.Absolute, out var uri)) { Send(s, 400, "text/plain", "Bad request"u8.ToArray(), null); return; }
                 int qi = url.IndexOf('?');
                 var q = new Dictionary<string, string>();
                 Parse(q, qi < 0 ? "" : url[(qi + 1)..]);
-                if (first[0] == "POST") Parse(q, Encoding.UTF8.GetString(body));
                 (int, string, byte[], string) answer;
                 try { answer = Route(uri.Host.ToLowerInvariant(), Uri.UnescapeDataString(uri.AbsolutePath), q); }
                 catch (Exception e) { answer = (500, "text/plain", Encoding.UTF8.GetBytes(e.Message), null); }
@@ -125,17 +120,13 @@ namespace FlickrReplacement
 
     static class Program
     {
-        // dotnet run --project stubs/FlickrServer -- --port 8099 [--data file]
+        // dotnet run --project stubs/FlickrServer -- --port 8099
         static void Main(string[] args)
         {
             int port = 0;
-            string data = null;
             for (int i = 0; i + 1 < args.Length; i++)
-            {
                 if (args[i] == "--port") port = int.Parse(args[++i]);
-                else if (args[i] == "--data") data = args[++i];
-            }
-            using var server = FlickrServer.Start(port, data);
+            using var server = FlickrServer.Start(port);
             Console.WriteLine("Flickr replacement on " + server.ProxyUrl);
             Thread.Sleep(Timeout.Infinite);
         }

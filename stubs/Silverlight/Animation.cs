@@ -13,7 +13,6 @@ namespace System.Windows
     {
         public Duration(TimeSpan timeSpan) { TimeSpan = timeSpan; }
         public TimeSpan TimeSpan { get; private set; }
-        public static Duration Automatic { get { return new Duration(); } }
     }
 }
 
@@ -42,7 +41,6 @@ namespace System.Windows.Media.Animation
     {
         public double? From { get; set; }
         public double? To { get; set; }
-        public double? By { get; set; }
         public EasingFunctionBase EasingFunction { get; set; }
         internal override object FinalValue { get { return To; } }
     }
@@ -88,7 +86,6 @@ namespace System.Windows.Media.Animation
     {
         static readonly DependencyProperty TargetNameProperty = DependencyProperty.RegisterAttached("TargetName", typeof(string), typeof(Storyboard), null);
         static readonly DependencyProperty TargetPropertyProperty = DependencyProperty.RegisterAttached("TargetProperty", typeof(PropertyPath), typeof(Storyboard), null);
-        static readonly DependencyProperty TargetProperty = DependencyProperty.RegisterAttached("Target", typeof(DependencyObject), typeof(Storyboard), null);
         int _run;
 
         /// <summary>The XAML name scope the storyboard was written in, for TargetName.</summary>
@@ -100,7 +97,6 @@ namespace System.Windows.Media.Animation
         public static string GetTargetName(Timeline t) { return (string)t.GetValue(TargetNameProperty); }
         public static void SetTargetProperty(Timeline t, PropertyPath path) { t.SetValue(TargetPropertyProperty, path); }
         public static PropertyPath GetTargetProperty(Timeline t) { return (PropertyPath)t.GetValue(TargetPropertyProperty); }
-        public static void SetTarget(Timeline t, DependencyObject target) { t.SetValue(TargetProperty, target); }
 
         public void Begin()
         {
@@ -119,7 +115,7 @@ namespace System.Windows.Media.Animation
 
         void Apply(Timeline t, object target, PropertyPath path)
         {
-            target = t.GetValue(TargetProperty) ?? (GetTargetName(t) is string n ? Names(n) : null) ?? target;
+            target = (GetTargetName(t) is string n ? Names(n) : null) ?? target;
             path = GetTargetProperty(t) ?? path;
             var sb = t as Storyboard;
             if (sb != null) { foreach (var c in sb.Children) Apply(c, target, path); return; }

@@ -36,8 +36,6 @@ namespace System.Windows.Controls
         public Thickness BorderThickness { get; set; }
         public Thickness Padding { get; set; }
         public double FontSize { get; set; } = 11;
-        public HorizontalAlignment HorizontalContentAlignment { get; set; }
-        public VerticalAlignment VerticalContentAlignment { get; set; }
     }
 
     [ContentProperty("Content")]
@@ -101,14 +99,10 @@ namespace System.Windows.Controls
     {
         static readonly DependencyProperty RowProperty = DependencyProperty.RegisterAttached("Row", typeof(int), typeof(Grid), null);
         static readonly DependencyProperty ColumnProperty = DependencyProperty.RegisterAttached("Column", typeof(int), typeof(Grid), null);
-        static readonly DependencyProperty RowSpanProperty = DependencyProperty.RegisterAttached("RowSpan", typeof(int), typeof(Grid), null);
-        static readonly DependencyProperty ColumnSpanProperty = DependencyProperty.RegisterAttached("ColumnSpan", typeof(int), typeof(Grid), null);
         public List<RowDefinition> RowDefinitions { get; } = new List<RowDefinition>();
         public List<ColumnDefinition> ColumnDefinitions { get; } = new List<ColumnDefinition>();
         public static void SetRow(FrameworkElement e, int v) { e.SetValue(RowProperty, v); }
         public static void SetColumn(FrameworkElement e, int v) { e.SetValue(ColumnProperty, v); }
-        public static void SetRowSpan(FrameworkElement e, int v) { e.SetValue(RowSpanProperty, v); }
-        public static void SetColumnSpan(FrameworkElement e, int v) { e.SetValue(ColumnSpanProperty, v); }
     }
 
     [ContentProperty("Child")]
@@ -161,7 +155,6 @@ namespace System.Windows.Controls
         }
         public bool IsReadOnly { get; set; }
         public TextWrapping TextWrapping { get; set; }
-        public ScrollBarVisibility VerticalScrollBarVisibility { get; set; }
         public event TextChangedEventHandler TextChanged;
         public void SelectAll() { }
     }
@@ -172,12 +165,7 @@ namespace System.Windows.Controls
         public Stretch Stretch { get; set; } = Stretch.Uniform;
     }
 
-    public class MediaElement : FrameworkElement
-    {
-        public Uri Source { get; set; }
-        public Stretch Stretch { get; set; }
-        public bool AutoPlay { get; set; }
-    }
+    public class MediaElement : FrameworkElement { }
 
     public class Button : ButtonBase { }
 
@@ -309,7 +297,6 @@ namespace System.Windows.Controls
     public static class ScrollViewerExtensions
     {
         public static void ScrollToTop(this ScrollViewer viewer) { viewer.ScrollToVerticalOffset(0); }
-        public static void ScrollIntoView(this ScrollViewer viewer, FrameworkElement element) { }
         public static void ScrollIntoView(this ScrollViewer viewer, FrameworkElement element, double horizontalMargin, double verticalMargin, Duration duration) { }
     }
 
@@ -358,7 +345,7 @@ namespace System.Windows.Controls
         public void Close()
         {
             if (!Silverlight.Hosting.Plugin.Windows.Remove(this)) return;
-            foreach (var d in SelfAndDescendants()) d.IsLoaded = false;
+            UIElement.Release(this);
             Silverlight.Hosting.Plugin.Report("window closed: " + (Title ?? GetType().Name) + " (" + _result + ")");
             if (Closed != null) Closed(this, EventArgs.Empty);
         }

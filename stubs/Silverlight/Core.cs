@@ -24,17 +24,16 @@ namespace System.Windows
 
     public class DependencyPropertyChangedEventArgs : EventArgs
     {
-        public DependencyProperty Property { get; internal set; }
         public object OldValue { get; internal set; }
         public object NewValue { get; internal set; }
     }
 
     public sealed class DependencyProperty
     {
-        internal string Name; internal Type Type, Owner; internal PropertyMetadata Metadata;
+        internal string Name; internal Type Type; internal PropertyMetadata Metadata;
         public static DependencyProperty Register(string name, Type propertyType, Type ownerType, PropertyMetadata typeMetadata)
         {
-            return new DependencyProperty { Name = name, Type = propertyType, Owner = ownerType, Metadata = typeMetadata };
+            return new DependencyProperty { Name = name, Type = propertyType, Metadata = typeMetadata };
         }
         public static DependencyProperty RegisterAttached(string name, Type propertyType, Type ownerType, PropertyMetadata defaultMetadata)
         {
@@ -69,7 +68,7 @@ namespace System.Windows
             _values[dp] = value;
             if (Equals(old, value)) return;
             if (dp.Metadata != null && dp.Metadata.Callback != null)
-                dp.Metadata.Callback(this, new DependencyPropertyChangedEventArgs { Property = dp, OldValue = old, NewValue = value });
+                dp.Metadata.Callback(this, new DependencyPropertyChangedEventArgs { OldValue = old, NewValue = value });
             if (PropertyValueChanged != null) PropertyValueChanged(dp);
         }
     }

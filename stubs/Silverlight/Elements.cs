@@ -57,8 +57,6 @@ namespace System.Windows
     [Markup.ContentProperty("Setters")]
     public class Style
     {
-        public Style() { }
-        public Style(Type targetType) { TargetType = targetType; }
         public Type TargetType { get; set; }
         public List<Setter> Setters { get; } = new List<Setter>();
     }
@@ -97,7 +95,7 @@ namespace System.Windows
         public event MouseEventHandler MouseEnter, MouseLeave, MouseMove;
         public event MouseWheelEventHandler MouseWheel;
         public event KeyEventHandler KeyDown, KeyUp;
-        public event RoutedEventHandler GotFocus, LostFocus;
+        public event RoutedEventHandler GotFocus;
 
         /// <summary>The children this element holds, for walking the tree.</summary>
         internal virtual IEnumerable<UIElement> LogicalChildren { get { return Enumerable.Empty<UIElement>(); } }
@@ -153,8 +151,6 @@ namespace System.Windows
 
         public bool Focus() { if (GotFocus != null) GotFocus(this, new RoutedEventArgs()); return true; }
 
-        public void UpdateLayout() { }
-
         internal void RaiseMouseEnter() { if (MouseEnter != null) MouseEnter(this, new MouseEventArgs()); }
         internal void RaiseMouseLeave() { if (MouseLeave != null) MouseLeave(this, new MouseEventArgs()); }
         internal void RaiseMouseMove() { if (MouseMove != null) MouseMove(this, new MouseEventArgs()); }
@@ -198,7 +194,6 @@ namespace System.Windows
         public Cursor Cursor { get; set; }
         public object DataContext { get; set; }
         public ResourceDictionary Resources { get; set; } = new ResourceDictionary();
-        public DependencyObject Parent { get { return VisualParent; } }
 
         public Style Style
         {
@@ -248,14 +243,13 @@ namespace System.Windows
 
 namespace System.Windows.Data
 {
-    public enum BindingMode { OneWay, OneTime, TwoWay }
+    public enum BindingMode { OneWay }
 
     public class BindingExpression { }
 
     /// <summary>A OneWay binding: the target property follows the source's property named by Path.</summary>
     public class Binding
     {
-        public Binding() { }
         public Binding(string path) { Path = new PropertyPath(path); }
         public PropertyPath Path { get; set; }
         public BindingMode Mode { get; set; }
@@ -267,7 +261,7 @@ namespace System.Windows.Data
             Action update = () => target.SetValue(dp, Convert.ChangeType(prop.GetValue(Source), dp.Type));
             update();
             var src = Source as DependencyObject;
-            if (src != null && Mode != BindingMode.OneTime)
+            if (src != null)
                 src.PropertyValueChanged += p => { if (p.Name == Path.Path) update(); };
             return new BindingExpression();
         }

@@ -37,7 +37,7 @@ namespace System.Windows.Media
         public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
     }
 
-    public class Brush : DependencyObject { public double Opacity { get; set; } = 1; }
+    public class Brush : DependencyObject { }
 
     public class SolidColorBrush : Brush
     {
@@ -78,7 +78,6 @@ namespace System.Windows.Media.Imaging
         static readonly HttpClient Http = new HttpClient();
         Uri _uri;
 
-        public BitmapImage() { }
         public BitmapImage(Uri uriSource) { UriSource = uriSource; }
 
         public event EventHandler<RoutedEventArgs> ImageOpened;

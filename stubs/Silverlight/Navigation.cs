@@ -13,16 +13,13 @@ namespace System.Windows.Navigation
 
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(object content, Uri uri) { Content = content; Uri = uri; }
-        public object Content { get; private set; }
+        public NavigationEventArgs(Uri uri) { Uri = uri; }
         public Uri Uri { get; private set; }
     }
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
 
     public class NavigationFailedEventArgs : EventArgs
     {
-        public Uri Uri { get; internal set; }
-        public Exception Exception { get; internal set; }
         public bool Handled { get; set; }
     }
     public delegate void NavigationFailedEventHandler(object sender, NavigationFailedEventArgs e);
@@ -37,7 +34,6 @@ namespace System.Windows.Navigation
         readonly Controls.Frame _frame;
         internal NavigationService(Controls.Frame frame) { _frame = frame; }
         public bool Navigate(Uri source) { return _frame.Navigate(source); }
-        public Uri Source { get { return _frame.Source; } }
     }
 
     public class UriMapping
@@ -129,9 +125,9 @@ namespace System.Windows.Controls
                     if (page.NavigationCacheMode != NavigationCacheMode.Disabled) _cache[type] = page;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                var args = new NavigationFailedEventArgs { Uri = original, Exception = e };
+                var args = new NavigationFailedEventArgs();
                 if (NavigationFailed != null) NavigationFailed(this, args);
                 if (!args.Handled) throw;
                 return;
@@ -146,7 +142,7 @@ namespace System.Windows.Controls
             page.NavigationService = new NavigationService(this);
             Silverlight.Hosting.Plugin.Fragment = original.OriginalString;
             Content = page;
-            var done = new NavigationEventArgs(page, original);
+            var done = new NavigationEventArgs(original);
             page.OnNavigatedTo(done);
             if (Navigated != null) Navigated(this, done);
         }

@@ -132,21 +132,21 @@ namespace System.Windows.Markup
                     var cur = pi.GetValue(obj);
                     if (cur is IDictionary || (cur is IList && !pi.PropertyType.IsInstanceOfType(single)))
                         foreach (var i in items) AddTo(cur, i.Value, i.Key);
-                    else pi.SetValue(obj, ConvertValue(single, pi.PropertyType, ctx));
+                    else pi.SetValue(obj, ConvertValue(single, pi.PropertyType));
                     continue;
                 }
                 var owner = ResolveType(c.Name.Namespace + c.Name.LocalName.Substring(0, dot), ctx.Local);
                 var get = owner.GetMethod("Get" + prop, BindingFlags.Public | BindingFlags.Static);
                 if (get != null && get.Invoke(null, new[] { obj }) is IList list) { foreach (var i in items) list.Add(i.Value); continue; }
                 var set = owner.GetMethod("Set" + prop, BindingFlags.Public | BindingFlags.Static);
-                set.Invoke(null, new[] { obj, ConvertValue(single, set.GetParameters()[1].ParameterType, ctx) });
+                set.Invoke(null, new[] { obj, ConvertValue(single, set.GetParameters()[1].ParameterType) });
             }
         }
 
         static object Create(XElement el, Ctx ctx)
         {
             var type = ResolveType(el.Name, ctx.Local);
-            if (type.IsValueType || type == typeof(string)) return ConvertValue(el.Value.Trim(), type, ctx);
+            if (type.IsValueType || type == typeof(string)) return ConvertValue(el.Value.Trim(), type);
             if (type == typeof(DataTemplate))
             {
                 var content = el.Elements().First();
@@ -172,7 +172,7 @@ namespace System.Windows.Markup
             var pi = FindProperty(obj.GetType(), attr.Name);
             var cur = pi.GetValue(obj);
             if (cur is IList && !(cur is string)) AddTo(cur, child, el);
-            else pi.SetValue(obj, ConvertValue(child, pi.PropertyType, null));
+            else pi.SetValue(obj, ConvertValue(child, pi.PropertyType));
         }
 
         static void AddTo(object collection, object item, XElement el)
@@ -214,7 +214,7 @@ namespace System.Windows.Markup
                 else if (ext[0] == "StaticResource") v = FindResource(ctx.Root, ext[1].Trim());
                 else if (ext[0] == "Binding") v = ctx.Item == null ? null : ext.Length == 1 ? ctx.Item : ctx.Item.GetType().GetProperty(ext[1].Replace("Path=", "").Trim()).GetValue(ctx.Item);
             }
-            SetProperty(obj, name, v, ctx);
+            SetProperty(obj, name, v);
         }
 
         static object FindResource(object root, string key)
@@ -225,20 +225,20 @@ namespace System.Windows.Markup
         }
 
         /// <summary>Sets a property by name, or an attached one ("Grid.Row") through its owner's static setter, converting the value.</summary>
-        internal static void SetProperty(object obj, string name, object value, object ctx = null)
+        internal static void SetProperty(object obj, string name, object value)
         {
             int dot = name.IndexOf('.');
             string owner = dot > 0 ? name.Substring(0, dot) : null, prop = dot > 0 ? name.Substring(dot + 1) : name;
             var pi = FindProperty(obj.GetType(), prop);
             if (pi != null && pi.CanWrite && (owner == null || HasBase(obj.GetType(), owner)))
             {
-                pi.SetValue(obj, ConvertValue(value, pi.PropertyType, ctx as Ctx));
+                pi.SetValue(obj, ConvertValue(value, pi.PropertyType));
                 return;
             }
             var ownerType = ResolveType(XName.Get(owner ?? obj.GetType().Name, "presentation"), null);
             var set = ownerType.GetMethod("Set" + prop, BindingFlags.Public | BindingFlags.Static);
             if (set == null) throw new InvalidOperationException("No property " + name + " on " + obj.GetType().Name);
-            set.Invoke(null, new[] { obj, ConvertValue(value, set.GetParameters()[1].ParameterType, ctx as Ctx) });
+            set.Invoke(null, new[] { obj, ConvertValue(value, set.GetParameters()[1].ParameterType) });
         }
 
         static bool HasBase(Type t, string name)
@@ -247,7 +247,7 @@ namespace System.Windows.Markup
             return false;
         }
 
-        static object ConvertValue(object value, Type type, Ctx ctx)
+        static object ConvertValue(object value, Type type)
         {
             var t = Nullable.GetUnderlyingType(type) ?? type;
             var s = value as string;

@@ -26,7 +26,6 @@ namespace Microsoft.SilverlightMediaFramework.Player
         public SmoothStreamingMediaElementState CurrentState { get { return _state; } }
         public TimeSpan Position { get { return _played.Elapsed; } }
         public Duration NaturalDuration { get; private set; }
-        public bool AutoPlay { get; set; }
 
         public Uri Source
         {

@@ -73,9 +73,7 @@ class Request : SimpleWorkerRequest
     public override void SendResponseFromMemory(byte[] d, int n) { c.Response.OutputStream.Write(d, 0, n); }
     public override void SendResponseFromFile(string f, long o, long n)
     {
-        var b = new byte[n];
-        using (var s = File.OpenRead(f)) { s.Position = o; s.Read(b, 0, b.Length); }
-        SendResponseFromMemory(b, b.Length);
+        c.Response.OutputStream.Write(File.ReadAllBytes(f), (int)o, (int)n);
     }
     public override void FlushResponse(bool final) { c.Response.OutputStream.Flush(); }
     public override void EndOfRequest() { c.Response.Close(); }

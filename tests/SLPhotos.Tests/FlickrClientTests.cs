@@ -7,13 +7,11 @@ using Xunit;
 
 namespace SLPhotos.Tests
 {
-    // FlickrHelper's settings are static, so these run one at a time.
-    [Collection("FlickrHelper")]
     public class FlickrClientTests
     {
         static string Md5(string s)
         {
-            return string.Concat(MD5.HashData(Encoding.UTF8.GetBytes(s)).Select(b => b.ToString("x2")));
+            return Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(s)));
         }
 
         static string Param(string url, string name)
