@@ -19,12 +19,18 @@ namespace SLPhotos.Web
             // the page renders.
             System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)System.Net.HttpWebRequest.Create("http://flickr.com/services/rest/?method=flickr.auth.getFrob&api_key=YOUR_API_KEY&api_sig=");
             System.Net.HttpWebResponse response = (System.Net.HttpWebResponse)request.GetResponse();
-            System.IO.TextReader reader = new System.IO.StreamReader(response.GetResponseStream());
-            string xml = reader.ReadToEnd();
-            // Closing the reader also closes the response stream; the response is closed
-            // afterwards to release the connection.
-            reader.Close();
-            response.Close();
+            try
+            {
+                System.IO.TextReader reader = new System.IO.StreamReader(response.GetResponseStream());
+                string xml = reader.ReadToEnd();
+                // Closing the reader also closes the response stream; the response is closed
+                // afterwards, even when reading fails, to release the connection.
+                reader.Close();
+            }
+            finally
+            {
+                response.Close();
+            }
         }
     }
 }

@@ -1,14 +1,20 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading.Tasks;
 using SLPhotos.Controls.Flickr;
 using Xunit;
 
 namespace SLPhotos.Tests
 {
+    // In the App collection: its Flickr replacement answers the paging test, and FlickrHelper's token is set by one test at a time.
+    [Collection("App")]
     public class FlickrClientTests
     {
+        public FlickrClientTests(AppFixture f) { }
+
         static string Md5(string s)
         {
             return Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(s)));
@@ -43,6 +49,8 @@ namespace SLPhotos.Tests
                 string url = util.GetMethod("flickr.contacts.getList", "page=2");
                 Assert.Equal("72157-tok", Param(url, "auth_token"));
                 Assert.Equal(Md5("s3cretapi_key" + FlickrHelper.APIKEY + "auth_token72157-tokmethodflickr.contacts.getListpage2"), Param(url, "api_sig"));
+                url = util.GetMethod("flickr.photos.search", "text=" + Uri.EscapeDataString("night & stars"));
+                Assert.Equal(Md5("s3cretapi_key" + FlickrHelper.APIKEY + "auth_token72157-tokmethodflickr.photos.searchtextnight & stars"), Param(url, "api_sig"));
             }
             finally
             {
@@ -85,6 +93,54 @@ namespace SLPhotos.Tests
             Assert.Equal("User not found", fail.ErrorMessage);
 
             Assert.False(new FlickrResponse("\x89PNG not xml").IsOK);
+        }
+
+        static FlickrResponse Answer(Action<Action<FlickrResponse>> call)
+        {
+            var answer = new TaskCompletionSource<FlickrResponse>();
+            call(answer.SetResult);
+            Assert.True(answer.Task.Wait(10000), "no answer");
+            return answer.Task.Result;
+        }
+
+        static string Ids(List<FlickrPhoto> list) { return string.Join(" ", list.Select(p => p.ID)); }
+
+        [Fact]
+        public void PagesAreCachedByWhatWasAskedAndFailuresReachTheCaller()
+        {
+            var person = new FlickrPerson { UserID = "10003@N01" };
+            Answer(c => person.SearchPhotoListByPage(1, 90, false, c));
+            Answer(c => person.SearchPhotoListByPage(1, 90, true, c));
+            Assert.Equal("30003 30001 30002", Ids(person.PhotoList));
+            Answer(c => person.GetFavoritesByPage(1, 90, c));
+            Assert.Equal("20003", Ids(person.PhotoList));
+            Answer(c => person.SearchPhotoListByPage(1, 90, false, c));
+            Assert.Equal(3, person.Photos);
+
+            // The same page asked twice before the first answer: both answers come.
+            var first = new TaskCompletionSource<FlickrResponse>();
+            person.SearchPhotoListByPage(2, 1, false, first.SetResult);
+            Answer(c => person.SearchPhotoListByPage(2, 1, false, c));
+            Assert.True(first.Task.Wait(10000));
+
+            var nobody = new FlickrPerson { UserID = "nobody" };
+            Assert.Equal("User not found", Answer(c => nobody.SearchPhotoListByPage(1, 90, false, c)).ErrorMessage);
+            Assert.Equal("User not found", Answer(c => nobody.GetFavoritesByPage(1, 90, c)).ErrorMessage);
+
+            var util = new FlickrUtility();
+            Answer(c => util.QueryPhotoListByPage("night", 1, 90, true, c));
+            Assert.Equal("40001 40003 40002 20002", Ids(util.PhotoList));
+            Answer(c => util.QueryPhotoListByPage("night & stars", 1, 90, true, c));
+            Assert.Equal("40002", Ids(util.PhotoList));
+            try
+            {
+                FlickrHelper.TOKEN = "72157-unknown";
+                Assert.Equal("Invalid auth token", Answer(c => util.QueryPhotoListByPage("moon", 1, 90, true, c)).ErrorMessage);
+            }
+            finally
+            {
+                FlickrHelper.TOKEN = "";
+            }
         }
     }
 }

@@ -37,6 +37,12 @@ namespace SLPhotos.Tests
                 b.Run("type txtSearchTerm streetfan");
                 b.Run("key txtSearchTerm Enter");
                 Assert.Contains("#/photos/10001@N01/sets\n", See(b, "txtSetCount: 65 sets"));
+                // This page's panel was closed by its own photo search, so one click opens it again.
+                b.Run("click btnSearch");
+                Assert.Contains("txtSearchTerm", See(b, "txtSearchTerm"));
+                b.Run("type txtSearchTerm night & stars");
+                b.Run("key txtSearchTerm Enter");
+                Assert.Contains("#/search/night%20%26%20stars\n", See(b, "txtAlbumName: Search: night & stars (1)"));
             }
         }
 

@@ -81,6 +81,20 @@ namespace SLPhotos.Tests
         }
 
         [Fact]
+        public void AnUnknownMemberShowsFlickrsMessage()
+        {
+            using (var b = f.App("/photos/nobody"))
+                Assert.Contains("message box: User not found", b.WaitFor(x => x.Contains("message box")));
+        }
+
+        [Fact]
+        public void AnAlbumOfAnotherMemberOpensItsOwnersAlbums()
+        {
+            using (var b = f.App("/photos/streetfan/sets/72201"))
+                Assert.Contains("txtSetCount: 1 set", b.WaitFor(x => x.Contains("#/photos/10003@N01/sets\n") && x.Contains("txtSetCount")));
+        }
+
+        [Fact]
         public void ViewsChangeByButtonsChoiceAndWheel()
         {
             using (var b = f.App("/photos/birdwatch"))

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Browser;
 using Xunit;
 
@@ -60,6 +61,11 @@ namespace SLPhotos.Tests
                     Assert.Contains("Cookie_Token=;", next.Cookies + ";");
                     using (var after = f.App("/home", next.Cookies))
                         Assert.DoesNotContain("txtUsername", after.WaitFor(v => v.Contains("txtLogin: Login")));
+                    // Back at Flickr's return address: signed in again, and the contacts loaded again are listed once.
+                    next.Run("go /auth?frob=" + Regex.Match(sent, @"frob=([\w-]+)").Groups[1].Value);
+                    next.WaitFor(v => v.Contains("txtUsername: lakeside"));
+                    next.Run("click Contacts");
+                    Assert.Single(Regex.Matches(next.WaitFor(v => v.Contains("TextBlock: nightowl")), "TextBlock: nightowl"));
                 }
             }
         }

@@ -37,8 +37,8 @@ namespace SLPhotos.Codes
 
         public static Uri GetPhotoSearchUri(string keyword)
         {
-            // The keyword is HTML-encoded, not URL-encoded, before it goes into the path.
-            string uri = string.Format("/search/{0}", HttpUtility.HtmlEncode(keyword));
+            // The keyword is URL-escaped, so a '/', '?', '#' or '&' in it stays inside its part.
+            string uri = string.Format("/search/{0}", Uri.EscapeDataString(keyword));
             return new Uri(uri, UriKind.Relative);
         }
 

@@ -79,11 +79,11 @@ namespace SLPhotos.UC
                                 user.PathAlias = FlickrResponse.GetVal(item.Attribute("path_alias"));
                                 user.Farm = FlickrResponse.GetVal(item.Attribute("iconfarm"));
                                 _contacts.Add(user);
-                                // Contacts are added to both lists so the bound view fills in
-                                // while pages arrive, before any filter is typed.
-                                _viewContacts.Add(user);
 
                             }
+                            // The bound view is rebuilt with the typed filter, so it fills in
+                            // while pages arrive and a reload from page 1 replaces it.
+                            TextBox_KeyUp(null, null);
 
                             // With 3 pages: page 1 loads 2, page 2 loads 3, page 3 hides the
                             // spinner. A failed response stops the chain and leaves the spinner

@@ -65,12 +65,10 @@ namespace SLPhotos.UC
                     // TotalPages exceeds _showPages.
                     beginPage = beginPage < 1 ? 1 : beginPage;
                     endPage = endPage > this.TotalPages ? this.TotalPages : endPage;
-
-                    // The "more" markers are updated only in this branch, so with few pages they
-                    // keep their last visibility.
-                    this.leftMore.Visibility = beginPage > 1 ? Visibility.Visible : Visibility.Collapsed;
-                    this.rightMore.Visibility = endPage < this.TotalPages ? Visibility.Visible : Visibility.Collapsed;
                 }
+                // With few pages every page is shown, so both "more" markers are hidden.
+                this.leftMore.Visibility = beginPage > 1 ? Visibility.Visible : Visibility.Collapsed;
+                this.rightMore.Visibility = endPage < this.TotalPages ? Visibility.Visible : Visibility.Collapsed;
                 this.genPager.Children.Clear();
                 for (int i = beginPage; i <= endPage; i++)
                 {

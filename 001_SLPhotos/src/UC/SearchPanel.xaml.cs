@@ -11,8 +11,8 @@ namespace SLPhotos.UC
     public partial class SearchPanel : UserControl
     {
         /// <summary>
-        /// Only Toggle and the close handler update this flag. Show and Hide called directly leave
-        /// it unchanged.
+        /// Toggle, the close handler and a search that hides the panel update this flag. Show and
+        /// Hide called directly leave it unchanged.
         /// </summary>
         private bool _isShow = false;
         private FlickrUtility _flickrUtil = new FlickrUtility();
@@ -76,6 +76,7 @@ namespace SLPhotos.UC
                     if (fr != null && fr.IsOK)
                     {
                         Hide();
+                        _isShow = false;
                         string nsid = FlickrResponse.GetVal(fr.ResponseElement.Element("user").Attribute("nsid"));
                         NavFramePage pg = (NavFramePage)Application.Current.RootVisual;
                         pg.ContentFrame.Navigate(AppSession.GetUserSetsUri(nsid));
@@ -95,6 +96,7 @@ namespace SLPhotos.UC
                 // Photo search sends no request here, so the panel hides at once and the target
                 // page runs the search.
                 Hide();
+                _isShow = false;
                 NavFramePage pg = (NavFramePage)Application.Current.RootVisual;
                 pg.ContentFrame.Navigate(AppSession.GetPhotoSearchUri(txtSearchTerm.Text.Trim()));
             }

@@ -137,14 +137,21 @@ namespace SLPhotos.Views
                     {
                         // A uid without "@" is treated as a user name and first resolved to the
                         // user's nsid, and that nsid replaces _flickrUID for every later call.
-                        _flickrUID = FlickrResponse.GetVal(fr.ResponseElement.Element("user").Attribute("nsid"));
-                        _flickrUtil.GetUserInfo(_flickrUID, (FlickrResponse frr) =>
+                        if (fr != null && fr.IsOK)
                         {
-                            if (frr != null)
+                            _flickrUID = FlickrResponse.GetVal(fr.ResponseElement.Element("user").Attribute("nsid"));
+                            _flickrUtil.GetUserInfo(_flickrUID, (FlickrResponse frr) =>
                             {
-                                AfterLoadUser(frr);
-                            }
-                        });
+                                if (frr != null && frr.IsOK)
+                                {
+                                    AfterLoadUser(frr);
+                                }
+                            });
+                        }
+                        else if (fr != null)
+                        {
+                            MessageBox.Show(fr.ErrorMessage);
+                        }
                     });
                 }
                 else
@@ -211,10 +218,14 @@ namespace SLPhotos.Views
 
                 AdjustElementsByView();
 
-                sbShiftBackWrapPnl.Completed += delegate(object s, EventArgs a)
+                // The handler removes itself, so each switch scrolls once.
+                EventHandler shifted = null;
+                shifted = delegate(object s, EventArgs a)
                 {
+                    sbShiftBackWrapPnl.Completed -= shifted;
                     ScrollPhotoIntoToView((PhotoIcon)wpPhotos.Children[_currentPhotoIdx]);
                 };
+                sbShiftBackWrapPnl.Completed += shifted;
                 sbShiftBackWrapPnl.Begin();
 
                 ClearPhotoIconSelection(_currentPhotoIdx);
@@ -241,9 +252,12 @@ namespace SLPhotos.Views
                 _previousView = _photoView;
 
                 // The view change and selection are applied after the strip finishes shrinking, so
-                // the glow lands on the narrowed layout.
-                sbShiftWrapPnl.Completed += delegate(object s, EventArgs a)
+                // the glow lands on the narrowed layout. The handler removes itself, so it runs
+                // once for each switch.
+                EventHandler shifted = null;
+                shifted = delegate(object s, EventArgs a)
                 {
+                    sbShiftWrapPnl.Completed -= shifted;
                     AdjustElementsByView();
                     
                     if (thePhotoBox.Visibility == Visibility.Collapsed)
@@ -252,6 +266,7 @@ namespace SLPhotos.Views
                     }
                     SetPhotoIconSelection(_currentPhotoIdx);
                 };
+                sbShiftWrapPnl.Completed += shifted;
                 sbShiftWrapPnl.Begin();
 
                 ChangePhotoBoxWidth();
@@ -530,14 +545,15 @@ namespace SLPhotos.Views
         #region "  Private Function..."
 
         /// <summary>
-        /// Stops loading and the slideshow and hides the content, then fades out. Navigation
-        /// happens only when the fade completes, so the animation always finishes before the page
-        /// changes.
+        /// Stops loading, the slideshow and the controls' hide timer and hides the content, then
+        /// fades out. Navigation happens only when the fade completes, so the animation always
+        /// finishes before the page changes.
         /// </summary>
         private void OnLeavingAnimation(Uri gotoUri)
         {
             StopLoadPhotos();
             StopSlideShow();
+            _mouseMoveTimer.Stop();
             wpPhotos.Visibility = Visibility.Collapsed;
             thePhotoBox.Visibility = Visibility.Collapsed;
             about.Hide();
@@ -1068,12 +1084,12 @@ namespace SLPhotos.Views
 
             XElement element = fr.ResponseElement.Element("photoset");
 
-            // If the set belongs to someone other than the user in the URL, the page moves to that
-            // user's sets page. Execution still continues below with this set.
+            // If the set belongs to someone other than the user in the URL, the page moves to the
+            // owner's sets page. Execution still continues below with this set.
             if (_fperson.UserID != element.Attribute("owner").Value)
             {
                 // Change to view the right person
-                this.NavigationService.Navigate(AppSession.GetUserSetsUri(_flickrUID));
+                this.NavigationService.Navigate(AppSession.GetUserSetsUri(element.Attribute("owner").Value));
             }
 
             _theSet = new FlickrSet(element, _fperson);

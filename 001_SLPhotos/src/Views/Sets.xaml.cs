@@ -143,7 +143,7 @@ namespace SLPhotos.Views
         private void AlbumIcon_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
             FlickrSet set = (FlickrSet)((AlbumIcon)sender).Tag;
-            this.NavigationService.Navigate(AppSession.GetUserSetPhotosUri(_flickrUID, set.ID));
+            this.NavigationService.Navigate(AppSession.GetUserSetPhotosUri(_fperson.UserID, set.ID));
         }
 
         private void imgLogo_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
@@ -224,11 +224,11 @@ namespace SLPhotos.Views
             AlbumLoadingIndicator(true);
 
             // Dereferences _fperson, so this must only run after GetUserInfoLoadSets has set it;
-            // Reload checks for null first.
+            // Reload checks for null first. Its id stays resolved when _flickrUID is a name again.
             txtUserName.Text = _fperson.UserName;
             imgBuddy.Source = new BitmapImage(new Uri(_fperson.BuddyIcon, UriKind.RelativeOrAbsolute));
             _flickrUtil.InvokeFlickrAPI(
-                _flickrUtil.GetMethod("flickr.photosets.getList", new string[] { "user_id=" + _flickrUID }),
+                _flickrUtil.GetMethod("flickr.photosets.getList", new string[] { "user_id=" + _fperson.UserID }),
                 GetFlickrSetDone);
         }
 
@@ -293,6 +293,12 @@ namespace SLPhotos.Views
             };
             backWorker.RunWorkerCompleted += (sender, e) =>
             {
+                // A fill cancelled for a newer page starts over with the page now chosen.
+                if (e.Cancelled)
+                {
+                    PopulateAlbumPanel();
+                    return;
+                }
                 AdjustPageArrows();
             };
         }
@@ -314,11 +320,14 @@ namespace SLPhotos.Views
 
             icoCenterLoading.Visibility = Visibility.Collapsed;
 
-            // If a previous fill is still running, this call starts nothing: the panel is cleared
-            // but stays empty for the new page.
+            // A previous fill still running is cancelled; its completion then fills the new page.
             if (!backWorker.IsBusy)
             {
                 backWorker.RunWorkerAsync();
+            }
+            else
+            {
+                CancelBakgroundWorker();
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
@@ -13,11 +14,11 @@ namespace SLPhotos.Controls.Flickr
     {
         private FlickrUtility _flickrUtil = new FlickrUtility();
         /// <summary>
-        /// Holds at most ten pages of responses, shared by search and favourites, so the same page
-        /// number returns whichever was cached first.
+        /// Holds at most ten pages of responses, keyed by the kind of list, its sort, page size and
+        /// page, so search and favourites pages never stand in for each other.
         /// </summary>
         private int _cachePageSize= 10;
-        private Dictionary<int, FlickrResponse> _cachePages = new Dictionary<int,FlickrResponse>();
+        private Dictionary<string, FlickrResponse> _cachePages = new Dictionary<string,FlickrResponse>();
 
         public List<FlickrPhoto> PhotoList { get { return _lst; } }
 
@@ -91,15 +92,17 @@ namespace SLPhotos.Controls.Flickr
 
         private List<FlickrPhoto> _lst = new List<FlickrPhoto>();
         /// <summary>
-        /// A cache hit rebuilds PhotoList from the stored XML without a request, but leaves Photos
-        /// and Pages as they were from the last fetch.
+        /// A cache hit rebuilds PhotoList, Photos and Pages from the stored XML without a request.
         /// </summary>
         public void SearchPhotoListByPage(int page, int pageSize, bool sortInteresting, Action<FlickrResponse> callback)
         {
-            if (this._cachePages.ContainsKey(page))
+            string key = "search|" + sortInteresting + "|" + pageSize + "|" + page;
+            if (this._cachePages.ContainsKey(key))
             {
                 this.PhotoList.Clear();
-                var fr = this._cachePages[page];
+                var fr = this._cachePages[key];
+                Photos = FlickrResponse.GetIntVal(fr.ResponseElement.Element("photos").Attribute("total"));
+                Pages = FlickrResponse.GetIntVal(fr.ResponseElement.Element("photos").Attribute("pages"));
                 this._flickrUtil.PopulatePhotoList(this._lst, fr.ResponseElement.Element("photos"), this);
 
                 if (callback != null)
@@ -110,18 +113,16 @@ namespace SLPhotos.Controls.Flickr
             else
             {            
                 string method = this._flickrUtil.GetMethod("flickr.photos.search", new string[] { "user_id=" + UserID, "page=" + page, "per_page=" + pageSize, "extras=icon_server,date_upload,date_taken,original_format,description,views,media,owner_name" });
-                // The interesting-sorted request leaves "media" out of extras, so video detection
-                // by Media has no value from it.
                 if (sortInteresting)
                 {
-                   method= this._flickrUtil.GetMethod("flickr.photos.search", new string[] { "user_id=" + UserID, "page=" + page, "per_page=" + pageSize, "sort=interestingness-desc", "extras=icon_server,date_upload,date_taken,original_format,description,views,owner_name" });
+                   method= this._flickrUtil.GetMethod("flickr.photos.search", new string[] { "user_id=" + UserID, "page=" + page, "per_page=" + pageSize, "sort=interestingness-desc", "extras=icon_server,date_upload,date_taken,original_format,description,views,media,owner_name" });
 
                 }
                 _flickrUtil.InvokeFlickrAPI(method, (fr) =>
                 {
-                    // A null response leaves the list and cache alone, but the callback is still
-                    // called with null.
-                    if (fr != null)
+                    // A null or failed response leaves the list and cache alone, but the callback
+                    // is still called with it.
+                    if (fr != null && fr.IsOK)
                     {
                         Photos = FlickrResponse.GetIntVal(fr.ResponseElement.Element("photos").Attribute("total"));
                         Pages = FlickrResponse.GetIntVal(fr.ResponseElement.Element("photos").Attribute("pages"));
@@ -130,14 +131,12 @@ namespace SLPhotos.Controls.Flickr
 
                         
 
-                        // Add throws if the page was cached by another call while this request was
-                        // in flight.
-                        this._cachePages.Add(page,fr);
+                        // A page cached by another call while this request was in flight is
+                        // replaced.
+                        this._cachePages[key] = fr;
                         if (this._cachePages.Count > this._cachePageSize)
                         {
-                            // Only removes key 0, and pages start at 1 for the API, so the cache
-                            // usually keeps growing past the limit.
-                            this._cachePages.Remove(0);
+                            this._cachePages.Remove(this._cachePages.Keys.First());
                         }
                     }
 
@@ -150,15 +149,18 @@ namespace SLPhotos.Controls.Flickr
         }
 
         /// <summary>
-        /// Same caching pattern as the search, using the same page cache; photos are filled with a
-        /// null owner here.
+        /// Same caching pattern as the search, under its own keys in the page cache; photos are
+        /// filled with a null owner here.
         /// </summary>
         public void GetFavoritesByPage(int page, int pageSize, Action<FlickrResponse> callback)
         {
-            if (this._cachePages.ContainsKey(page))
+            string key = "fav|" + pageSize + "|" + page;
+            if (this._cachePages.ContainsKey(key))
             {
                 this.PhotoList.Clear();
-                var fr = this._cachePages[page];
+                var fr = this._cachePages[key];
+                Photos = FlickrResponse.GetIntVal(fr.ResponseElement.Element("photos").Attribute("total"));
+                Pages = FlickrResponse.GetIntVal(fr.ResponseElement.Element("photos").Attribute("pages"));
                 this._flickrUtil.PopulatePhotoList(this._lst, fr.ResponseElement.Element("photos"), null);
 
                 if (callback != null)
@@ -171,16 +173,16 @@ namespace SLPhotos.Controls.Flickr
                 string method = this._flickrUtil.GetMethod("flickr.favorites.getPublicList", new string[] { "user_id=" + UserID, "page=" + page, "per_page=" + pageSize, "extras=date_upload,date_taken,original_format,description,views,media,owner_name,icon_server,icon_farm" });
                 _flickrUtil.InvokeFlickrAPI(method, (fr) =>
                 {
-                    if (fr != null)
+                    if (fr != null && fr.IsOK)
                     {
                         Photos = FlickrResponse.GetIntVal(fr.ResponseElement.Element("photos").Attribute("total"));
                         Pages = FlickrResponse.GetIntVal(fr.ResponseElement.Element("photos").Attribute("pages"));
                         PhotoList.Clear();
                         _flickrUtil.PopulatePhotoList(_lst, fr.ResponseElement.Element("photos"), null);
-                        this._cachePages.Add(page, fr);
+                        this._cachePages[key] = fr;
                         if (this._cachePages.Count > this._cachePageSize)
                         {
-                            this._cachePages.Remove(0);
+                            this._cachePages.Remove(this._cachePages.Keys.First());
                         }
                     }
 

@@ -132,7 +132,7 @@ namespace SLPhotos.Controls.Flickr
 
         public void LoadPhotoInfo(Action<FlickrResponse> callback)
         {
-            this._flickrUtil.InvokeFlickrAPI(this._flickrUtil.GetMethod("flickr.photos.getInfo", "photo_id=" + this.ID, "secrect=" + this.Secret), fr =>
+            this._flickrUtil.InvokeFlickrAPI(this._flickrUtil.GetMethod("flickr.photos.getInfo", "photo_id=" + this.ID, "secret=" + this.Secret), fr =>
             {
                 if (fr != null && fr.IsOK)
                 {

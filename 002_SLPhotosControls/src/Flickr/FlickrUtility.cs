@@ -19,10 +19,10 @@ namespace SLPhotos.Controls.Flickr
 
         private int _cachePageSize = 10;
         /// <summary>
-        /// Cached responses by page number; at most _cachePageSize entries are kept after each
-        /// insert.
+        /// Cached responses by search term, sort, page size and page; at most _cachePageSize
+        /// entries are kept after each insert.
         /// </summary>
-        private Dictionary<int, FlickrResponse> _cachePages = new Dictionary<int, FlickrResponse>();
+        private Dictionary<string, FlickrResponse> _cachePages = new Dictionary<string, FlickrResponse>();
         private List<FlickrPhoto> _lst = new List<FlickrPhoto>();
         public List<FlickrPhoto> PhotoList
         {
@@ -126,7 +126,7 @@ namespace SLPhotos.Controls.Flickr
         {
             string method = "flickr.people.findByUsername";
             // Sent without a signature, so this call works before any token exists.
-            this.InvokeFlickrAPI(this.GetUnsignedMethod(method, "username=" + username), fr =>
+            this.InvokeFlickrAPI(this.GetUnsignedMethod(method, "username=" + Uri.EscapeDataString(username)), fr =>
             {
                 if (callback != null)
                 {
@@ -159,10 +159,11 @@ namespace SLPhotos.Controls.Flickr
                 {
                     url += "&" + param;
                     // Each parameter must be "name=value" with a unique name: a missing '=' throws
-                    // on values[1], and a repeated name throws in keyVals.Add.
+                    // on values[1], and a repeated name throws in keyVals.Add. An escaped value is
+                    // signed as its plain text, as the service reads it.
                     string[] values = param.Split('=');
                     keys.Add(values[0]);
-                    keyVals.Add(values[0], values[1]);
+                    keyVals.Add(values[0], Uri.UnescapeDataString(values[1]));
                 }
             }
             if (!string.IsNullOrEmpty(FlickrHelper.TOKEN))
@@ -285,12 +286,14 @@ namespace SLPhotos.Controls.Flickr
         #region flickr api
         public void QueryPhotoListByPage(string term, int page, int pageSize, bool sortInteresting, Action<FlickrResponse> callback)
         {
-            // A cached page fills PhotoList again without a request, and Photos and Pages keep the
-            // values from the last fetched page.
-            if (this._cachePages.ContainsKey(page))
+            // A cached page fills PhotoList, Photos and Pages again without a request.
+            string key = term + "|" + sortInteresting + "|" + pageSize + "|" + page;
+            if (this._cachePages.ContainsKey(key))
             {
                 this.PhotoList.Clear();
-                FlickrResponse lstRes = this._cachePages[page];
+                FlickrResponse lstRes = this._cachePages[key];
+                this.Photos = FlickrResponse.GetIntVal(lstRes.ResponseElement.Element("photos").Attribute("total"));
+                this.Pages = FlickrResponse.GetIntVal(lstRes.ResponseElement.Element("photos").Attribute("pages"));
                 this.PopulatePhotoList(this._lst, lstRes.ResponseElement.Element("photos"), null);
                 if (callback != null)
                 {
@@ -299,27 +302,24 @@ namespace SLPhotos.Controls.Flickr
             }
             else
             {
-                // Text values are appended unescaped, and the signature covers the raw text as
-                // given.
+                // The text is escaped for the address; GetMethod signs it as the plain text.
                 string url = this.GetMethod("flickr.photos.search"
-                    , "text=" + term
+                    , "text=" + Uri.EscapeDataString(term)
                     , "page=" + page
                     , "per_page=" + pageSize
-                    , "sort=relevance"
+                    , sortInteresting ? "sort=interestingness-desc" : "sort=relevance"
                     , "extras=icon_server,date_upload,date_taken,original_format,description,views,media,owner_name");
                 this.InvokeFlickrAPI(url, fr =>
                 {
-                    if (fr != null)
+                    if (fr != null && fr.IsOK)
                     {
-                        // Only a null response is checked here, so a non-OK reply whose body lacks
-                        // a photos element will throw.
                         this.Photos = FlickrResponse.GetIntVal(fr.ResponseElement.Element("photos").Attribute("total"));
                         this.Pages = FlickrResponse.GetIntVal(fr.ResponseElement.Element("photos").Attribute("pages"));
                         this.PhotoList.Clear();
                         this.PopulatePhotoList(this._lst, fr.ResponseElement.Element("photos"), null);
-                        // Add throws if the page is already cached, which only a second request
-                        // for the same page started before the first completes would cause.
-                        this._cachePages.Add(page, fr);
+                        // A second request for the same page, started before the first
+                        // completed, replaces its entry.
+                        this._cachePages[key] = fr;
                         if (this._cachePages.Count > this._cachePageSize)
                         {
                             // Evicts the first key in dictionary order, e.g. with 11 pages cached

@@ -157,7 +157,7 @@ namespace SLPhotos.Controls.UI
         }
 
         public static readonly DependencyProperty PhotoBorderProperty =
-            DependencyProperty.Register("PhotoBorder", typeof(System.Windows.Visibility), typeof(PhotoIcon), null);
+            DependencyProperty.Register("PhotoBorder", typeof(Thickness), typeof(PhotoIcon), new PropertyMetadata(new PropertyChangedCallback(OnPhotoBorderChanged)));
         /// <summary>
         /// Any nonzero thickness gives the outer box a 1-pixel border. Only a thickness of exactly
         /// zero removes it.
@@ -182,7 +182,7 @@ namespace SLPhotos.Controls.UI
         }
 
         public static readonly DependencyProperty PhotoBorderColorProperty =
-            DependencyProperty.Register("PhotoBorderColor", typeof(System.Windows.Visibility), typeof(PhotoIcon), null);
+            DependencyProperty.Register("PhotoBorderColor", typeof(Brush), typeof(PhotoIcon), new PropertyMetadata(new PropertyChangedCallback(OnPhotoBorderColorChanged)));
         public Brush PhotoBorderColor
         {
             get { return photoBorder.BorderBrush; }
@@ -270,9 +270,12 @@ namespace SLPhotos.Controls.UI
             switch (_effect)
             {
                 case PhotoIconAppearEffect.Fade:
-                    // Fade starts from fully transparent so sbFadeIn has something to reveal. Flip
-                    // and Drop leave opacity as it is.
-                    this.photoContainer.Opacity = 0;
+                    // Fade starts from fully transparent so sbFadeIn has something to reveal, unless
+                    // the first image already opened. Flip and Drop leave opacity as it is.
+                    if (!_isInit)
+                    {
+                        this.photoContainer.Opacity = 0;
+                    }
                     this._selectedSB = this.sbFadeIn;
                     break;
                 case PhotoIconAppearEffect.Flip:
@@ -302,6 +305,18 @@ namespace SLPhotos.Controls.UI
         {
             PhotoIcon photo = (PhotoIcon)obj;
             photo.PhotoSize = (double)e.NewValue;
+        }
+
+        private static void OnPhotoBorderChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
+        {
+            PhotoIcon photo = (PhotoIcon)obj;
+            photo.PhotoBorder = (Thickness)e.NewValue;
+        }
+
+        private static void OnPhotoBorderColorChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
+        {
+            PhotoIcon photo = (PhotoIcon)obj;
+            photo.PhotoBorderColor = (Brush)e.NewValue;
         }
 
         /// <summary>
@@ -338,9 +353,9 @@ namespace SLPhotos.Controls.UI
                         _isInit = true;
 
                         // The photo and reflection boxes are made visible only once the first
-                        // image has opened.
+                        // image has opened, the reflection only while ShowReflection is on.
                         this.boxPhoto.Visibility = Visibility.Visible;
-                        this.boxReflection.Visibility = Visibility.Visible;
+                        this.boxReflection.Visibility = this.ShowReflection ? Visibility.Visible : Visibility.Collapsed;
 
                         if (this._selectedSB != null)
                         {

@@ -16,17 +16,17 @@ namespace SLPhotos.Controls.UI
     {               
       
         /// <summary>
-        /// The registered property is not read back: the getter and setter below go straight to the
-        /// two photo icons, so values set through the dependency system never reach them.
+        /// The getter and setter below go straight to the two photo icons; values set through the
+        /// dependency system reach them through OnImageBorderChanged.
         /// </summary>
         public static readonly DependencyProperty ImageBorderProperty =
-            DependencyProperty.Register("ImageBorder", typeof(Thickness), typeof(TransitionImage), null);
+            DependencyProperty.Register("ImageBorder", typeof(Thickness), typeof(TransitionImage), new PropertyMetadata(new PropertyChangedCallback(OnImageBorderChanged)));
         public List<FlickrPhoto> FlickrPhotoList { get; set; }
          
         
         /// <summary>
         /// True from the moment TransitionToIndex accepts a request until TransFinishStatus runs,
-        /// or until the image fails to load in an effect mode.
+        /// or until the image fails to load.
         /// </summary>
         public bool IsInTransition
         {
@@ -50,6 +50,12 @@ namespace SLPhotos.Controls.UI
             }
         }   
 
+        private static void OnImageBorderChanged(DependencyObject obj, DependencyPropertyChangedEventArgs e)
+        {
+            TransitionImage image = (TransitionImage)obj;
+            image.ImageBorder = (Thickness)e.NewValue;
+        }
+
         public static readonly DependencyProperty ImageStretchProperty =
        DependencyProperty.Register("ImageStretch", typeof(Stretch), typeof(TransitionImage), new PropertyMetadata(Stretch.Uniform));
          
@@ -69,14 +75,14 @@ namespace SLPhotos.Controls.UI
 
       
         /// <summary>
-        /// The getter reads the dependency property but the setter only forwards to the icons, so
-        /// after a set the getter still returns the registered default of true.
+        /// The setter stores the value for the getter and forwards it to the icons.
         /// </summary>
         public bool ShowReflection
         {
             get { return (bool)this.GetValue(ShowReflectionProperty); }
             set
             {                
+                this.SetValue(ShowReflectionProperty, value);
                 this.imgFrom.ShowReflection = value;
                 this.imgTo.ShowReflection = value;
             }
@@ -86,14 +92,15 @@ namespace SLPhotos.Controls.UI
          DependencyProperty.Register("LoadingIconSize", typeof(double), typeof(TransitionImage), new PropertyMetadata(20.0));
         
         /// <summary>
-        /// As with ShowReflection, the getter returns the registered value (default 20.0) while the
-        /// setter only resizes the spinner.
+        /// As with ShowReflection, the setter stores the value (default 20.0) and resizes the
+        /// spinner.
         /// </summary>
         public double LoadingIconSize
         {
             get { return (double)this.GetValue(LoadingIconSizeProperty); }
             set
             {
+                this.SetValue(LoadingIconSizeProperty, value);
                 this.icoLoading.Width = value;
                 this.icoLoading.Height = value;
             }
@@ -126,24 +133,19 @@ namespace SLPhotos.Controls.UI
             InitializeComponent();
 
             Loaded+= new RoutedEventHandler(TransitionImage_Loaded);
-        }
 
-        /// <summary>
-        /// The effect is read once here, so the initial storyboard follows TransitionEffect as it
-        /// was when the control loaded; the Prev/Next methods pick the storyboard again for the
-        /// flip effects.
-        /// </summary>
-        void TransitionImage_Loaded(object sender, RoutedEventArgs e)
-        { 
-            // The spinner appears only if loading takes longer than 0.3 s, so fast loads never
-            // flash it.
-            this._timerShowSpin.Interval = TimeSpan.FromSeconds(0.3);
+            // Handlers are attached once here, as Loaded runs again each time the control
+            // re-enters the tree.
             this._timerShowSpin.Tick += (a, b) =>
             {
                 this._timerShowSpin.Stop(); 
                 this.icoLoading.Visibility = Visibility.Visible;
             };
-            
+            this._timerSlideShow.Tick += (a, b) =>
+                {
+                    this.TransitionToNext();
+                };
+
             // Every storyboard shares one completion handler, which moves the new picture into
             // imgFrom and ends the transition.
             this.sbFade.Completed += new EventHandler(StoryBoard_Completed);
@@ -151,6 +153,18 @@ namespace SLPhotos.Controls.UI
             this.sbFlipBack.Completed += new EventHandler(StoryBoard_Completed);
             this.sbFlipFront.Completed += new EventHandler(StoryBoard_Completed);
             this.sbFlipFrontBack.Completed += new EventHandler(StoryBoard_Completed);     
+        }
+
+        /// <summary>
+        /// The effect is read here, so the initial storyboard follows TransitionEffect as it was
+        /// when the control loaded; the Prev/Next methods pick the storyboard again for the flip
+        /// effects, and a Fade transition picks its own.
+        /// </summary>
+        void TransitionImage_Loaded(object sender, RoutedEventArgs e)
+        { 
+            // The spinner appears only if loading takes longer than 0.3 s, so fast loads never
+            // flash it.
+            this._timerShowSpin.Interval = TimeSpan.FromSeconds(0.3);
      
             switch (this._effect)
             {
@@ -176,17 +190,13 @@ namespace SLPhotos.Controls.UI
         }
 
         /// <summary>
-        /// Each call adds another Tick handler to the same timer, so calling this twice makes every
-        /// tick advance more than once.
+        /// The timer's Tick handler is attached once, in the constructor, so each tick advances
+        /// once however often the show is started.
         /// </summary>
         public void StartSlideShow(TimeSpan interval)
         {
             this.TransitionToNext();
             this._timerSlideShow.Interval = interval;
-            this._timerSlideShow.Tick += (a, b) =>
-                {
-                    this.TransitionToNext();
-                };
 
             this._timerSlideShow.Start();
         }
@@ -203,6 +213,11 @@ namespace SLPhotos.Controls.UI
         /// </summary>
         public int TransitionToPrev()
         {
+            // A request during a transition is ignored and leaves the index as it is.
+            if (this._isIntransition)
+            {
+                return this._currentIdx;
+            }
             if (TransitionEffect == TransitionImageEffect.Flip)
             {
                 _selectedSB = this.sbFlipBack;
@@ -224,6 +239,10 @@ namespace SLPhotos.Controls.UI
         }
         public int TransitionToNext()
         {
+            if (this._isIntransition)
+            {
+                return this._currentIdx;
+            }
             if (TransitionEffect == TransitionImageEffect.Flip)
             {
                 _selectedSB = this.sbFlip;
@@ -249,8 +268,8 @@ namespace SLPhotos.Controls.UI
         /// <param name="idx"></param>
         public void TransitionToIndex(int idx)
         {
-            // A request made during a transition is ignored, but Prev/Next have already changed
-            // _currentIdx before calling this.
+            // A request made during a transition is ignored; Prev/Next return before changing
+            // _currentIdx then.
             if (this._isIntransition == false)
             {
                 this._isIntransition = true;
@@ -288,6 +307,12 @@ namespace SLPhotos.Controls.UI
                     this.icoLoading.Visibility = Visibility.Collapsed;
                     this.TransFinishStatus();
                 };
+                bi.ImageFailed += (sender, e) =>
+                {
+                    this._timerShowSpin.Stop();
+                    this.icoLoading.Visibility = Visibility.Collapsed;
+                    this._isIntransition = false;
+                };
                 this.imgFrom.Source = bi;
                 this.imgFrom.IsVideo = fp.Media == "video";
                 this.imgFrom.VideoSource = GetVideoUrl(fp);
@@ -307,11 +332,11 @@ namespace SLPhotos.Controls.UI
                     this.icoLoading.Visibility = Visibility.Collapsed;
                     this.txtTitle.Visibility = Visibility.Collapsed;             
                 };
-                // On failure the spinner timer stops but a spinner that is already visible stays,
-                // and the old picture stays shown.
+                // On failure the spinner stops and hides, and the old picture stays shown.
                 bi.ImageFailed += (a, b) =>
                 {
                     this._timerShowSpin.Stop();
+                    this.icoLoading.Visibility = Visibility.Collapsed;
                     this._isIntransition = false;
                 };
 
@@ -364,6 +389,7 @@ namespace SLPhotos.Controls.UI
             { 
                 case TransitionImageEffect.Fade: 
                     this.boxImgTo.Opacity = 0;
+                    this._selectedSB = this.sbFade;
                     break;
                 case TransitionImageEffect.Flip:
                     this.boxImgTo.Visibility = Visibility.Collapsed;

@@ -54,8 +54,8 @@ namespace SLPhotos.Controls.UI
             // About ten years ahead. The "R" format gives the RFC1123 date that the cookie expires
             // attribute expects.
             DateTime dt = DateTime.Now + TimeSpan.FromDays(3560);
-            // Key and value go in as they are, with no encoding, so a ';' or '=' in either one
-            // breaks later reads.
+            // Key and value go in as they are, with no encoding, so a ';' in either one, or an
+            // '=' in the key, breaks later reads.
             string ck = key.Trim() + "=" + value.Trim() + ";" + "expires=" + dt.ToString("R");
 
             HtmlPage.Document.SetProperty("cookie", ck);
@@ -66,9 +66,9 @@ namespace SLPhotos.Controls.UI
             string[] cookies = HtmlPage.Document.Cookies.Split(';');
             foreach (var ck in cookies)
             {
-                // A value that contains '=' splits into more than two parts and is skipped; c[1]
+                // Only the first '=' parts the name from the value, so a value may hold '='; c[1]
                 // is returned without trimming.
-                string[] c = ck.Split('=');
+                string[] c = ck.Split(new char[] { '=' }, 2);
                 if (c.Length == 2 && c[0].Trim() == key)
                 {
                     return c[1];
