@@ -12,7 +12,7 @@ using Xunit;
 
 namespace SLPhotos.Tests
 {
-    // Serves 004_SLPhotosWeb/src with Mono (bin/Serve.exe, built with the solution), Flickr behind the proxy setting.
+    // Serves SLPhotos.Web with Mono (bin/Serve.exe, built with the solution), Flickr behind the proxy setting.
     public sealed class WebSiteHost : IDisposable
     {
         public readonly FlickrServer Flickr = FlickrServer.Start();
@@ -27,7 +27,7 @@ namespace SLPhotos.Tests
             l.Start();
             int port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
-            var psi = new ProcessStartInfo("mono", "bin/Serve.exe 127.0.0.1 " + port + " .") { WorkingDirectory = Path.Combine(dir, "004_SLPhotosWeb", "src") };
+            var psi = new ProcessStartInfo("mono", "bin/Serve.exe 127.0.0.1 " + port + " .") { WorkingDirectory = Path.Combine(dir, "SLPhotos.Web") };
             psi.Environment["http_proxy"] = Flickr.ProxyUrl;
             psi.Environment.Remove("no_proxy");
             psi.Environment.Remove("NO_PROXY");
