@@ -15,7 +15,7 @@ namespace SLPhotos.Controls.Util
         {
             for (int i = 0; i < 64; i++)
             {
-                Sines[i] = (uint)(long)Math.Floor(Math.Abs(Math.Sin(i + 1)) * 4294967296.0);
+                Sines[i] = (uint)Math.Floor(Math.Abs(Math.Sin(i + 1)) * 4294967296.0);
             }
         }
 
