@@ -27,8 +27,8 @@ namespace SLPhotos.Views
         {
             InitializeComponent();
 
-            this.Loaded += new RoutedEventHandler(MainPage_Loaded);
-            this.SizeChanged += new SizeChangedEventHandler(MainPage_SizeChanged);
+            this.Loaded += new RoutedEventHandler(Photos_Loaded);
+            this.SizeChanged += new SizeChangedEventHandler(Photos_SizeChanged);
         }
 
         #region "  Properties..."
@@ -89,7 +89,7 @@ namespace SLPhotos.Views
             }
         }
 
-        private void MainPage_Loaded(object sender, RoutedEventArgs e)
+        private void Photos_Loaded(object sender, RoutedEventArgs e)
         {
             #region "  Init UI..."
             PhotoLoadingIndicator(true);
@@ -181,7 +181,7 @@ namespace SLPhotos.Views
         /// widen animation aimed at the current width, and the photo box width is recomputed for
         /// the active view.
         /// </summary>
-        private void MainPage_SizeChanged(object sender, SizeChangedEventArgs e)
+        private void Photos_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             if (_photoView == PhotoPageView.Thumbnail)
                 this.scrollViewer.Width = this.LayoutRoot.ActualWidth;

@@ -32,8 +32,8 @@ namespace SLPhotos.Views
         {
             InitializeComponent();
             InitPhotosBGWorker();
-            this.Loaded += new RoutedEventHandler(MainPage_Loaded);
-            this.SizeChanged += new SizeChangedEventHandler(MainPage_SizeChanged);
+            this.Loaded += new RoutedEventHandler(Sets_Loaded);
+            this.SizeChanged += new SizeChangedEventHandler(Sets_SizeChanged);
             this.NavigationCacheMode = System.Windows.Navigation.NavigationCacheMode.Enabled;
         }
 
@@ -44,7 +44,7 @@ namespace SLPhotos.Views
             _flickrUID = AppSession.GetQueryString(this.NavigationContext, "uid");
         }
 
-        private void MainPage_Loaded(object sender, RoutedEventArgs e)
+        private void Sets_Loaded(object sender, RoutedEventArgs e)
         {
             // Because the page is cached, Loaded fires again on back navigation; the same uid
             // skips the reload and keeps the albums already shown.
@@ -111,7 +111,7 @@ namespace SLPhotos.Views
                     });
         }
 
-        void MainPage_SizeChanged(object sender, SizeChangedEventArgs e)
+        void Sets_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // Every cover is shaken on each resize, so the cost grows with the up-to-60 covers on
             // the page.
